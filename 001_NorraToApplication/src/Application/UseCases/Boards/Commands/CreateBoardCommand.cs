@@ -1,0 +1,97 @@
+using MediatR;
+using Newtonsoft.Json;
+using NorraTo.Domain.Models;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace NorraTo.Application.UseCases.Boards.Commands
+{
+    public class CreateBoardCommand : IRequest<string>
+    {
+        public string Title { get; set; }
+        public int SwitchBoardRowsCount { get; set; }
+        public int SwitchBoardColumnsCount { get; set; }
+        public List<AbonentPlaceHolder> SwitchBoardAbonentPlaceHolders { get; set; }
+        public int ControlBoardRowsCount { get; set; }
+        public int ControlBoardColumnsCount { get; set; }
+        public int ControlBoardTotalElementsCount { get; set; }
+        public List<string> ControlBoardVuAbonents { get; set; }
+        public string ControlBoardTitle { get; set; }
+        public ControlBoardMode ControlBoardMode { get; set; }
+        public bool EnableControlBoard { get; set; }
+        public bool EnableSwitchBoard { get; set; }
+        public bool CanControlBoardEdit { get; set; }
+
+        public override string ToString()
+        {
+            var normalizedButtons = SwitchBoardAbonentPlaceHolders == null ?
+                new List<string>()
+                : SwitchBoardAbonentPlaceHolders.Select(p => p.Abonent?.Id).ToList();
+
+            var stringCommandLog = JsonConvert.SerializeObject(new
+            {
+                Title,
+                SwitchBoardRowsCount,
+                SwitchBoardColumnsCount,
+                SwitchBoardAbonentPlaceholdersCount = SwitchBoardAbonentPlaceHolders?.Count,
+                ControlBoardRowsCount,
+                ControlBoardColumnsCount,
+                ControlBoardTotalElementsCount,
+                ControlBoardVuAbonents = normalizedButtons,
+                ControlBoardMode,
+                ControlBoardTitle,
+                EnableControlBoard,
+                EnableSwitchBoard,
+                CanControlBoardEdit
+            });
+
+            return $"{nameof(CreateBoardCommand)}: {stringCommandLog}";
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is CreateBoardCommand command &&
+                   Title == command.Title &&
+                   SwitchBoardRowsCount == command.SwitchBoardRowsCount &&
+                   SwitchBoardColumnsCount == command.SwitchBoardColumnsCount &&
+                   ControlBoardRowsCount == command.ControlBoardRowsCount &&
+                   ControlBoardColumnsCount == command.ControlBoardColumnsCount &&
+                   ControlBoardTotalElementsCount == command.ControlBoardTotalElementsCount &&
+                   AreButtonsEqualTo(command.SwitchBoardAbonentPlaceHolders) &&
+                   ControlBoardVuAbonents.SequenceEqual(command.ControlBoardVuAbonents) &&
+                   ControlBoardMode == command.ControlBoardMode &&
+                   ControlBoardTitle == command.ControlBoardTitle &&
+                   EnableControlBoard == command.EnableControlBoard &&
+                   EnableSwitchBoard == command.EnableSwitchBoard &&
+                   CanControlBoardEdit == command.CanControlBoardEdit;
+        }
+
+        private bool AreButtonsEqualTo(List<AbonentPlaceHolder> buttons)
+        {
+            var abonentsOnPlaceholders = SwitchBoardAbonentPlaceHolders.Select(p => p.Abonent);
+            var buttonAbonents = buttons.Select(p => p.Abonent);
+
+            return abonentsOnPlaceholders.SequenceEqual(buttonAbonents);
+        }
+
+        public override int GetHashCode()
+        {
+            int hashCode = -1597339479;
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Title);
+            hashCode = hashCode * -1521134295 + SwitchBoardRowsCount.GetHashCode();
+            hashCode = hashCode * -1521134295 + SwitchBoardColumnsCount.GetHashCode();
+            hashCode = hashCode * -1521134295 + EqualityComparer<List<AbonentPlaceHolder>>.Default.GetHashCode(SwitchBoardAbonentPlaceHolders);
+            hashCode = hashCode * -1521134295 + ControlBoardRowsCount.GetHashCode();
+            hashCode = hashCode * -1521134295 + ControlBoardColumnsCount.GetHashCode();
+            hashCode = hashCode * -1521134295 + ControlBoardTotalElementsCount.GetHashCode();
+            hashCode = hashCode * -1521134295 + EqualityComparer<List<string>>.Default.GetHashCode(ControlBoardVuAbonents);
+            hashCode = hashCode * -1521134295 + ControlBoardMode.GetHashCode();
+            hashCode = hashCode * -1521134295 + ControlBoardTitle.GetHashCode();
+            hashCode = hashCode * -1521134295 + EnableControlBoard.GetHashCode();
+            hashCode = hashCode * -1521134295 + EnableSwitchBoard.GetHashCode();
+            hashCode = hashCode * -1521134295 + CanControlBoardEdit.GetHashCode();
+            return hashCode;
+        }
+    }
+}

@@ -1,0 +1,45 @@
+namespace NorraTo.Application.UseCases.Intercom.Commands
+{
+    using System.Linq;
+
+    using FluentValidation;
+
+    using MediatR;
+
+    using Microsoft.Extensions.Logging;
+
+    using Newtonsoft.Json;
+
+    using NorraTo.Application.Services.IntercomService;
+    using NorraTo.Application.Services.ProtocolService;
+    using NorraTo.Application.Store;
+    using NorraTo.Domain.Models;
+
+    /// <summary>
+    /// Команда на разрыв соединения с абонентом
+    /// </summary>
+    public class IntercomHangCommand : IRequest
+    {
+        /// <summary>
+        /// Идентификатор абонента, с которым требуется разорвать соединение
+        /// </summary>
+        public string Id { get; set; }
+    }
+
+    public class IntercomHangCommandValidator : AbstractValidator<IntercomHangCommand>
+    {
+        private readonly DomainStore _store;
+
+        public IntercomHangCommandValidator(DomainStore store)
+        {
+            _store = store;
+
+            RuleFor(x => x.Id).Cascade(CascadeMode.StopOnFirstFailure).NotEmpty()
+                              .WithMessage("Не указан идентификатор абонента для технического соединения")
+                              .Must(x => _store.IntercomAbonents.Any(a => a.Id == x))
+                              .WithMessage("Абонент для технического соединения с заданным идентификатором не найден")
+                              .Must(x => _store.IntercomAbonents.All(a => a.Id != x || a.CallState != CallStates.None))
+                              .WithMessage("С данным абонентом нет соединения");
+        }
+    }
+}

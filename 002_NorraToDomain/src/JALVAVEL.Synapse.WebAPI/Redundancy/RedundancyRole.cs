@@ -1,0 +1,8 @@
+namespace NorraTo.Domain.Models.Redundancy.Enums
+{
+    public enum RedundancyRole
+    {
+        A,
+        B
+    }
+}

@@ -1,0 +1,9 @@
+namespace NorraTo.Domain.Models.Redundancy.Enums
+{
+    public enum ServerState
+    {
+        Inactive,
+        Standby,
+        Active
+    }
+}

@@ -1,0 +1,9 @@
+namespace NorraTo.Domain.Models
+{
+    public enum CommunicationType
+    {
+        Connection,
+        Group,
+        Conference
+    }
+}

@@ -1,0 +1,8 @@
+namespace NorraTo.Domain.Models
+{
+    public enum ControlBoardMode
+    {
+        Simple,
+        Extended
+    }
+}

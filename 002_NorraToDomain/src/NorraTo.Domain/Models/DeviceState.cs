@@ -1,0 +1,9 @@
+namespace NorraTo.Domain.Models
+{
+    public enum DeviceState
+    {
+        Disconnected,
+        Connected,
+        NotConfigured
+    }
+}

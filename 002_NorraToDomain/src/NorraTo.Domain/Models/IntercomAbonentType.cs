@@ -1,0 +1,9 @@
+namespace NorraTo.Domain.Models
+{
+    public enum IntercomAbonentType
+    {
+        None,
+        Device,
+        User
+    }
+}

@@ -1,0 +1,10 @@
+namespace NorraTo.Domain.Models
+{
+    public enum IntercomCallState
+    {
+        Off,
+        InCall,
+        OutCall,
+        Dialog
+    }
+}

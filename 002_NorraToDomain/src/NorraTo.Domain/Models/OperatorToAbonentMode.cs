@@ -1,0 +1,13 @@
+namespace NorraTo.Domain.Models
+{
+    public enum OperatorToAbonentMode
+    {
+        Off = 0,
+        Listen = 1,
+        Dialog = 2,
+        AbonentListen = 3,
+        ServerListen = 4,
+        ServerDialog = 5,
+        MixDialog = 6
+    }
+}

@@ -1,0 +1,12 @@
+namespace NorraTo.Domain.Models
+{
+    public class UserSettings
+    {
+        public bool RingtoneEnabled { get; set; }
+
+        public UserSettings()
+        {
+            
+        }
+    }
+}

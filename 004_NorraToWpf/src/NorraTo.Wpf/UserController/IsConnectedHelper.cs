@@ -1,0 +1,44 @@
+using System.Linq;
+using NorraTo.Domain.Models;
+
+namespace NorraTo.Wpf.ViewModels
+{
+    public class IsConnectedHelper
+    {
+        public static bool IsConnected(Device device1, Device device2)
+        {
+            foreach (var a1 in device1.Abonents)
+            {
+                foreach (var a2 in device2.Abonents)
+                {
+                    if (IsConnected(a1, a2))
+                        return true;
+                }
+            }
+
+            return false;
+        }
+
+        public static bool IsConnected(Device device, Abonent abonent)
+        {
+            var otherAbonents = device.Abonents
+                .Where(a => a.HasConnection && a != abonent)
+                .ToList();
+
+            if (otherAbonents == null || otherAbonents.Count == 0 || !abonent.HasConnection)
+                return false;
+
+            var r = abonent.Communication.Abonents.Intersect(otherAbonents).ToList();
+
+            return r != null && r.Count > 0;
+        }
+
+        public static bool IsConnected(Abonent abonent1, Abonent abonent2)
+        {
+            return abonent1.HasConnection
+                && abonent2.HasConnection
+                && abonent1 != abonent2
+                && abonent1.Communication.Abonents.Contains(abonent2);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace NorraTo.Wpf.ViewModels
+{
+    public enum BlockCommandType
+    {
+        /// <summary>
+        /// Заблокировать.
+        /// </summary>
+        Lock,
+        /// <summary>
+        /// Разблокировать.
+        /// </summary>
+        Unlock
+    }
+}

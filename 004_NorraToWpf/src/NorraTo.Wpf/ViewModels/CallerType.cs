@@ -1,0 +1,8 @@
+namespace NorraTo.Wpf.ViewModels
+{
+    public enum CallerType
+    {
+        Admin = 1,
+        Device
+    }
+}

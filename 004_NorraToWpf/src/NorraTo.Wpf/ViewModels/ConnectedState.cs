@@ -1,0 +1,9 @@
+namespace NorraTo.Wpf.ViewModels
+{
+    public enum ConnectedState
+    {
+        Disconnected = default,
+        PartiallyConnected = 1,
+        FullConnected = 2
+    }
+}

@@ -1,0 +1,9 @@
+namespace NorraTo.Wpf.ViewModels
+{
+    public enum ConnetionType
+    {
+        Simple,
+        Conference,
+        ConferenceWithMaster
+    }
+}

@@ -1,0 +1,12 @@
+namespace NorraTo.Wpf.ViewModels
+{
+    public enum ContentTypeValue
+    {
+        DeviceToDevice = 1,
+        DeviceToAbonent,
+        SelectedDeviceToAbonent,
+        AbonentToAbonent,
+        None,
+        DeviceToSelectedDevice
+    }
+}

@@ -1,0 +1,11 @@
+namespace NorraTo.Wpf.ViewModels.DragDrop
+{
+    /// <summary>
+    /// Перечисление для подсветки зоны вставки элемента.
+    /// </summary>
+    public enum DropState
+    {
+        CanDrop,
+        CannotDrop
+    }
+}

@@ -1,0 +1,9 @@
+namespace NorraTo.Wpf.ViewModels
+{
+    public enum HeaderTypeValue
+    {
+        Horizontal = 1,
+        Vertical,
+        None
+    }
+}

@@ -1,0 +1,8 @@
+namespace NorraTo.Wpf.ViewModels
+{
+    public enum MessageType
+    {
+        Info = 1,
+        Error
+    }
+}

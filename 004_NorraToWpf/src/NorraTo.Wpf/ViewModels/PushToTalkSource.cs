@@ -1,0 +1,10 @@
+namespace NorraTo.Wpf.ViewModels
+{
+    public enum PushToTalkSourceValue
+    {
+        None,
+        Key,
+        BtnMic
+    }
+
+}

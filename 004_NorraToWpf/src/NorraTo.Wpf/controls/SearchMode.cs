@@ -1,0 +1,8 @@
+namespace NorraTo.Wpf.Controls
+{
+    public enum SearchMode
+    {
+        Instant,
+        Delayed
+    }
+}
