@@ -18,7 +18,7 @@ namespace NorraTo.Application.Behaviour
 
 		public Task<TResponse> Handle( TRequest request, CancellationToken cancellationToken, RequestHandlerDelegate<TResponse> next )
 		{
-			var context = new ValidationContext( request );
+			var context = new ValidationContext<TRequest>( request );
 
 			if (_validators.Count() == 0)
 				throw new System.Exception( "Dev. Для запроса не определен валидатор" );

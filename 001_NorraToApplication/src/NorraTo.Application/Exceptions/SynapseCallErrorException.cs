@@ -9,7 +9,9 @@ namespace NorraTo.Application.Exceptions
 		{
 			SerializationError,
 			UnexpectedData,
-			OverideProblemDetails
+			OverideProblemDetails,
+			BadData,
+			BadResponse
 		}
 
 		public ProblemDetails ProblemDetails { get; }
@@ -22,6 +24,10 @@ namespace NorraTo.Application.Exceptions
 		{
 			ProblemDetails = problemDetails ?? new ProblemDetails( "Нет деталей об ошибке" );
 			HttpStatusCode = httpStatus;
+		}
+
+		public SynapseCallErrorException( string message ) : base( message )
+		{
 		}
 
 		public SynapseCallErrorException( string message, Exception inner, RequestProcessProblem specificProblem): base( message, inner )

@@ -5,6 +5,10 @@ namespace NorraTo.Domain.Models
         Listener = 1,
         Speaker = 2,
         Dialog = 3,
-        Mute = 4
+        Mute = 4,
+        BridgeSpeak = Speaker,
+        BridgeHear = Listener,
+        BridgeDialog = Dialog,
+        BridgeMute = Mute
     }
 }

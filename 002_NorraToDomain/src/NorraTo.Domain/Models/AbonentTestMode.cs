@@ -6,6 +6,7 @@ namespace NorraTo.Domain.Models
     public enum AbonentTestMode : int
     {
         None = 0,
+        Off = None,
         Tone = 1,
         Loop = 2,
         LoopBack = 4,

@@ -3,6 +3,7 @@ namespace NorraTo.Domain.Models
     public enum ControlBoardMode
     {
         Simple,
-        Extended
+        Extended,
+        Levels
     }
 }

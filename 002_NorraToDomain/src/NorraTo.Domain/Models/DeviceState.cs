@@ -4,6 +4,8 @@ namespace NorraTo.Domain.Models
     {
         Disconnected,
         Connected,
-        NotConfigured
+        NotConfigured,
+        Unknown,
+        Available = Connected
     }
 }

@@ -4,6 +4,8 @@ namespace NorraTo.Domain.Models
     {
         None,
         Device,
-        User
+        User,
+        DeviceAbonent = Device,
+        DispatcherGroupAbonent = User
     }
 }

@@ -3,6 +3,8 @@ namespace NorraTo.Domain.Models
     public enum OperatorToAbonentMode
     {
         Off = 0,
+        None = Off,
+        Disabled = Off,
         Listen = 1,
         Dialog = 2,
         AbonentListen = 3,

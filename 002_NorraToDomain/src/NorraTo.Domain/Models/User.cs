@@ -6,7 +6,8 @@ namespace NorraTo.Domain.Models
     public enum UserRole
     {
         Operator,
-        Admin
+        Admin,
+        User = Operator
     }
 
     public class User

@@ -15,7 +15,7 @@ namespace NorraTo.Application.Services.SynapseService
 		/// </summary>
 		public string Detail { get;  private set; }
 
-		public ProblemDetails(string title, int? status, string details)
+		public ProblemDetails(string title, int? status = null, string details = null)
 		{
 			Title = title;
 			Status = status;

@@ -19,13 +19,13 @@ namespace NorraTo.Application.UseCases.Boards.Commands
                 .WithMessage("Не указан идентификатор конфигурации поля");
 
             RuleFor(x => x.Id)
-                .When(x => !string.IsNullOrEmpty(x.Id), ApplyConditionTo.CurrentValidator)
                 .Must(x => _store.Boards.Any(o => o.Id == x))
+                .When(x => !string.IsNullOrEmpty(x.Id), ApplyConditionTo.CurrentValidator)
                 .WithMessage("Конфигурация поля с заданным идентификатором не найдена");
 
             RuleFor(x => x.Id)
-                .When(x => !string.IsNullOrEmpty(x.Id), ApplyConditionTo.CurrentValidator)
                 .Must(x => _localPersistentSettings.GetConfiguredOperatorBoardId() != x)
+                .When(x => !string.IsNullOrEmpty(x.Id), ApplyConditionTo.CurrentValidator)
                 .WithMessage("Конфигурация поля установлена оператору для использования на текущем рабочем месте");
         }
     }

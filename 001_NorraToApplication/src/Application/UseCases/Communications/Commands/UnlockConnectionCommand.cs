@@ -10,16 +10,6 @@ using System.Threading.Tasks;
 
 namespace NorraTo.Application.UseCases.Communications.Commands
 {
-    public class UnlockConnectionCommand : IRequest
-    {
-        public string CommunicationId { get; set; }
-        public override string ToString()
-        {
-            var json = JsonConvert.SerializeObject(this);
-            return $"UnlockConnectionCommand: {json}";
-        }
-    }
-
     public class UnlockConnectionCommandHandler : IRequestHandler<UnlockConnectionCommand, Unit>
     {
         private readonly ILogger<UnlockConnectionCommandHandler> _logger;

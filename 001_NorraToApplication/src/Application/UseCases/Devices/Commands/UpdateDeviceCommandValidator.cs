@@ -16,13 +16,13 @@ namespace NorraTo.Application.UseCases.Devices.Commands
                 .WithMessage("Не указан идентификатор устройства");
 
             RuleFor(x => x.Id)
-                .When(x => !string.IsNullOrEmpty(x.Id), ApplyConditionTo.CurrentValidator)
                 .Must(x => _domainStore.Devices.GetFullList().Any(o => o.Id == x))
+                .When(x => !string.IsNullOrEmpty(x.Id), ApplyConditionTo.CurrentValidator)
                 .WithMessage("Устройство с заданным идентификатором не найдено");
 
             RuleFor(x => x.Id)
-                .When(x => !string.IsNullOrEmpty(x.Id), ApplyConditionTo.CurrentValidator)
                 .Must(x => _domainStore.Devices.GetById(x, false).Enabled)
+                .When(x => !string.IsNullOrEmpty(x.Id), ApplyConditionTo.CurrentValidator)
                 .WithMessage("Устройство не доступно для работы");
         }
     }

@@ -6,22 +6,6 @@ using System.Linq;
 namespace NorraTo.Application.UseCases.Abonents.Commands
 {
     /// <summary>
-    /// Команда для включения/отключения проверки модуля абонентских линий в режиме самотестирования. 
-    /// </summary>
-    public class SetLoopForAbonentCommand : IRequest
-    {
-        /// <summary>
-        /// Идентификатор абонента, по которому будет произведено обновление конфигурации
-        /// </summary>
-        public string AbonentId { get; set; }
-
-        /// <summary>
-        /// Включен или отключен режим проверки петли
-        /// </summary>
-        public bool Enable { get; set; }
-    }
-
-    /// <summary>
     /// Валидатор для <see cref="SetLoopForAbonentCommand" />
     /// </summary>
     public class SetLoopForAbonentCommandValidator : AbstractValidator<SetLoopForAbonentCommand>

@@ -54,7 +54,7 @@ namespace NorraTo.Application.UseCases.Authorization.Commands
 
         public async Task<Unit> Handle(UserLoginCommand request, CancellationToken cancellationToken)
         {
-            if (_domainStore.State.GetState() != DomainState.Empty)
+            if (_domainStore.State.GetState() != StoreState.StateEnum.NotInited)
             {
                 throw new BusinessLogicException(
                     "Состояние хранилища уже было проинициализировано. Некорректная ситуация, требуется перезапуск.");

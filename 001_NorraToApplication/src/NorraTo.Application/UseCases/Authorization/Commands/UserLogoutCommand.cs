@@ -54,7 +54,7 @@ namespace NorraTo.Application.UseCases.Authorization.Commands
 
         public async Task<Unit> Handle(UserLogoutCommand request, CancellationToken cancellationToken)
         {
-            if (_domainStore.State.GetState() == DomainState.Empty)
+            if (_domainStore.State.GetState() == StoreState.StateEnum.NotInited)
             {
                 // Если нет активнтной сессии пользователя, то всё равно всё хорошо.
                 // Надо только shutdown сделать, если есть Proxy процесс запущенный

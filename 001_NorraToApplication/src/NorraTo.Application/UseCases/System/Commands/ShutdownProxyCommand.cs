@@ -1,4 +1,4 @@
-namespace NorraTo.Application.UseCases.System.Commands
+namespace NorraTo.Application.UseCases.SystemCommands.Commands
 {
     using global::System.Threading;
     using global::System.Threading.Tasks;

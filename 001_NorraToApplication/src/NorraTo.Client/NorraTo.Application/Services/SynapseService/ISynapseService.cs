@@ -196,7 +196,7 @@ namespace NorraTo.Application.Services.SynapseService
                 _abonent.ChangeMode(this.Mode.Value);
                 _abonent.ChangeOrder(this.OrderNumber);
                 _abonent.SetGain(InGain ?? _abonent.InGain, OutGain ?? _abonent.OutGain);
-                _abonent.RemoveTestMode(AbonentTestMode.Off | AbonentTestMode.OutOfOrder | AbonentTestMode.SwitchOn | AbonentTestMode.Test | AbonentTestMode.TestEnd | AbonentTestMode.CanTest);
+                _abonent.RemoveTestMode(AbonentTestMode.All);
                 _abonent.AddTestMode(TestMode);
                 _abonent.UpdateIntercomAbonents(SynIntercomAbonents);
             }

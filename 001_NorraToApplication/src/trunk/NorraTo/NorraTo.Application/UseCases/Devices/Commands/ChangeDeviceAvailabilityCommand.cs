@@ -13,7 +13,6 @@ namespace NorraTo.Application.UseCases.Devices.Commands
     using Newtonsoft.Json;
 
     using NorraTo.Application.Exceptions;
-    using NorraTo.Application.Services.ProtocolService;
     using NorraTo.Application.Services.SynapseService;
     using NorraTo.Application.Store;
     using NorraTo.Domain.Models;

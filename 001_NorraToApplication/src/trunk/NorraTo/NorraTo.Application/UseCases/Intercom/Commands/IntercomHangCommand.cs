@@ -10,8 +10,6 @@ namespace NorraTo.Application.UseCases.Intercom.Commands
 
     using Newtonsoft.Json;
 
-    using NorraTo.Application.Services.IntercomService;
-    using NorraTo.Application.Services.ProtocolService;
     using NorraTo.Application.Store;
     using NorraTo.Domain.Models;
 
@@ -34,11 +32,11 @@ namespace NorraTo.Application.UseCases.Intercom.Commands
         {
             _store = store;
 
-            RuleFor(x => x.Id).Cascade(CascadeMode.StopOnFirstFailure).NotEmpty()
+            RuleFor(x => x.Id).Cascade(CascadeMode.Stop).NotEmpty()
                               .WithMessage("Не указан идентификатор абонента для технического соединения")
                               .Must(x => _store.IntercomAbonents.Any(a => a.Id == x))
                               .WithMessage("Абонент для технического соединения с заданным идентификатором не найден")
-                              .Must(x => _store.IntercomAbonents.All(a => a.Id != x || a.CallState != CallStates.None))
+                              .Must(x => _store.IntercomAbonents.All(a => a.Id != x || a.CallState != IntercomCallState.Off))
                               .WithMessage("С данным абонентом нет соединения");
         }
     }

@@ -1,0 +1,9 @@
+using MediatR;
+
+namespace NorraTo.Application.UseCases.Reports.Commands
+{
+    public class DeviceAbonentReportCommand : IRequest
+    {
+        public string FilePath { get; set; }
+    }
+}
