@@ -11,7 +11,7 @@ namespace NorraTo.Wpf
         {
             InitializeComponent();
             Title = " " + SystemSettings.AppName + " - Просмотр ошибок устройства";
-            Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
+            Owner = System.Windows.Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
             var mainWnd = Owner as MainWindow;
             mainWnd?.ShowBlackout();
 

@@ -16,7 +16,7 @@ namespace NorraTo.Wpf
             _vm = vm;
             Title = " " + SystemSettings.AppName + " - Лицензии";
             DataContext = _vm;
-            Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
+            Owner = System.Windows.Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
             var mainWnd = Owner as MainWindow;
             mainWnd?.ShowBlackout();
         }

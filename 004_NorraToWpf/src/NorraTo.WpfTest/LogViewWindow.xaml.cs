@@ -15,7 +15,7 @@ namespace NorraTo.Wpf
             this._vm = vm;
             Title = " " + SystemSettings.AppName + " - Просмотр логов";
             DataContext = _vm;
-            Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
+            Owner = System.Windows.Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
             var mainWnd = Owner as MainWindow;
             mainWnd?.ShowBlackout();
         }

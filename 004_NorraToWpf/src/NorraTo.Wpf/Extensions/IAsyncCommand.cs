@@ -19,5 +19,10 @@ namespace NorraTo.Wpf.Extensions
         /// </summary>
         /// <returns>True, if the command can be executed.</returns>
         bool CanExecute();
+
+        /// <summary>
+        /// Raises CanExecuteChanged.
+        /// </summary>
+        void RaiseCanExecuteChanged();
     }
 }

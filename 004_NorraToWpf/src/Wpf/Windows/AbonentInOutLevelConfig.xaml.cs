@@ -22,7 +22,7 @@ namespace NorraTo.Wpf.Windows
             DataContext = ViewModel;
             Title = $"Синапс Матрица - Уровни ({viewModel.AbonentName})";
             InitializeComponent();
-            Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
+            Owner = System.Windows.Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -50,7 +50,7 @@ namespace NorraTo.Wpf.Windows
         public ProgressBarWindow()
         {
             InitializeComponent();
-            Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
+            Owner = System.Windows.Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
             if (Owner is MainWindow mainWindow)
                 mainWindow.ShowBlackout();
         }

@@ -18,7 +18,7 @@ namespace NorraTo.Wpf.Windows.Operator
         public AbonentConnectPropertyWindow(IMediator mediatr, AbonentPlaceHolder abonentPlaceHolder)
         {
             InitializeComponent();
-            Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
+            Owner = System.Windows.Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
             ItemVM = new MatrixItemDetailsVM(mediatr, abonentPlaceHolder);
 
             Title = $" {SystemSettings.AppName} - Свойства {ItemVM.Name}";

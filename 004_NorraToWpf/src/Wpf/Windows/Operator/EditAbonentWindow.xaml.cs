@@ -17,7 +17,7 @@ namespace NorraTo.Wpf.Windows.Operator
         public EditAbonentWindow(string title, string value, MatrixItemVM item)
         {
             InitializeComponent();
-            Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
+            Owner = System.Windows.Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
             Title = $" {SystemSettings.AppName} - Редактирование {item.Name}";
             if (!string.IsNullOrEmpty(item.GroupName))
                 Title += $" ({item.GroupName})";

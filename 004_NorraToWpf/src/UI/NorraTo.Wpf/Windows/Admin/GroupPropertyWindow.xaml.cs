@@ -33,7 +33,7 @@ namespace NorraTo.Wpf
 			DataContext = _vm;
 
             // Устанавливаем текущее окно активным
-            Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
+            Owner = System.Windows.Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
 
 			// Затемняем содержимое главного окна
 			var mainWindow = (Owner as MainWindow);
