@@ -1,5 +1,6 @@
 namespace NorraTo.Application.UseCases.SynIntercom.Commands
 {
+    using global::System.Linq;
     using global::System.Threading;
     using global::System.Threading.Tasks;
     using Exceptions;
@@ -46,6 +47,18 @@ namespace NorraTo.Application.UseCases.SynIntercom.Commands
             }
 
             return Unit.Value;
+        }
+    }
+
+    public class DeleteIntercomGroupCommandValidator : AbstractValidator<DeleteIntercomGroupCommand>
+    {
+        public DeleteIntercomGroupCommandValidator(DomainStore domainStore)
+        {
+            RuleFor(x => x.Id).NotEmpty().WithMessage("Не указан идентификатор интерком группы");
+            RuleFor(x => x.Id)
+                .Must(x => domainStore.SynIntercomGroups.Any(o => o.Id == x))
+                .WithMessage("Интерком группа с заданным идентификатором не найдена")
+                .When(x => !string.IsNullOrEmpty(x.Id));
         }
     }
 }

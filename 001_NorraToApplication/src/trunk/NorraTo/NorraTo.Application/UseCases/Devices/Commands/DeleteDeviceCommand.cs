@@ -77,9 +77,9 @@ namespace NorraTo.Application.UseCases.Devices.Commands
             RuleFor(x => x.Id).Cascade(CascadeMode.Stop).NotEmpty().WithMessage("Не указан идентификатор устройства")
                               .Must(x => _domainStore.Devices.GetFullList().Any(d => d.Id == x))
                               .WithMessage("Устройство с указанным идентификатором не существует")
-                              .Must(x => _domainStore.Devices.GetById(x).Enabled == false)
+                              .Must(x => _domainStore.Devices.GetById(x, false).Enabled == false)
                               .WithMessage("Устройство не деактивировано")
-                              .Must(x => _domainStore.Devices.GetById(x).State == DeviceState.Disconnected)
+                              .Must(x => _domainStore.Devices.GetById(x, false).State == DeviceState.Disconnected)
                               .WithMessage("Устройство подключено");
         }
 

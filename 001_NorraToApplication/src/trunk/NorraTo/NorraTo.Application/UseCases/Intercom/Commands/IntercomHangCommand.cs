@@ -1,6 +1,9 @@
 namespace NorraTo.Application.UseCases.Intercom.Commands
 {
+    using System;
     using System.Linq;
+    using System.Threading;
+    using System.Threading.Tasks;
 
     using FluentValidation;
 
@@ -10,6 +13,8 @@ namespace NorraTo.Application.UseCases.Intercom.Commands
 
     using Newtonsoft.Json;
 
+    using NorraTo.Application.Exceptions;
+    using NorraTo.Application.Services.SynapseService;
     using NorraTo.Application.Store;
     using NorraTo.Domain.Models;
 
@@ -22,6 +27,30 @@ namespace NorraTo.Application.UseCases.Intercom.Commands
         /// Идентификатор абонента, с которым требуется разорвать соединение
         /// </summary>
         public string Id { get; set; }
+    }
+
+    public class IntercomHangCommandHandler : IRequestHandler<IntercomHangCommand>
+    {
+        private readonly ISynapseService _synapseService;
+
+        public IntercomHangCommandHandler(ISynapseService synapseService)
+        {
+            _synapseService = synapseService;
+        }
+
+        public async Task<Unit> Handle(IntercomHangCommand request, CancellationToken cancellationToken)
+        {
+            try
+            {
+                await _synapseService.HangIntercomConnection(request.Id);
+            }
+            catch (Exception e)
+            {
+                throw new BusinessLogicException("Ошибка разрыва технического соединения", e);
+            }
+
+            return Unit.Value;
+        }
     }
 
     public class IntercomHangCommandValidator : AbstractValidator<IntercomHangCommand>
