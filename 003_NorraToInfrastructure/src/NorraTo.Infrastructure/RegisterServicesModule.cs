@@ -26,7 +26,7 @@ namespace NorraTo.Infrastructure
 
             if (synapseSettings.UseUdpListenerStub)
             {
-                services.AddSingleton<ISignalLevelListener, FakeSignalLevelListener>();
+                services.AddScoped<ISignalLevelListener, FakeSignalLevelListener>();
             }
             else
             {

@@ -247,6 +247,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
                 case "Disconnected": return DeviceState.Disconnected;
                 case "Connected": return DeviceState.Connected;
                 case "NotConfigured": return DeviceState.NotConfigured;
+                case null: return DeviceState.Unknown;
                 default:
                     throw new Exception($"Неожиданное состояние '{value}' устройства");
             }
@@ -625,6 +626,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
             {
                 case "Simple": return ControlBoardMode.Simple;
                 case "Extended": return ControlBoardMode.Extended;
+                case "Levels": return ControlBoardMode.Levels;
                 default:
                     throw new Exception($"Неожиданный режим поля контроля '{value}'");
             }
@@ -636,6 +638,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
             {
                 case ControlBoardMode.Simple: return "Simple";
                 case ControlBoardMode.Extended: return "Extended";
+                case ControlBoardMode.Levels: return "Levels";
                 default:
                     throw new Exception($"Неожиданный режим поля контроля '{value}' ");
             }

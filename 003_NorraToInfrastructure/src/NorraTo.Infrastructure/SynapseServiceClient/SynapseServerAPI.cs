@@ -21,7 +21,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
       Dictionary<string, List<string>> customHeaders = null,
       CancellationToken cancellationToken = default)
     {
-      ValidationRules cannotBeNull = ValidationRules.CannotBeNull;
+      string cannotBeNull = ValidationRules.CannotBeNull;
       if (id == null)
         throw new ValidationException(cannotBeNull, nameof (id));
       if (synapseSessionId == null)
@@ -143,7 +143,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
       Dictionary<string, List<string>> customHeaders = null,
       CancellationToken cancellationToken = default)
     {
-      ValidationRules cannotBeNull = ValidationRules.CannotBeNull;
+      string cannotBeNull = ValidationRules.CannotBeNull;
       if (deviceConfig == null)
         throw new ValidationException(cannotBeNull, nameof (deviceConfig));
       if (synapseSessionId == null)
@@ -299,7 +299,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
       Dictionary<string, List<string>> customHeaders = null,
       CancellationToken cancellationToken = default)
     {
-      ValidationRules cannotBeNull = ValidationRules.CannotBeNull;
+      string cannotBeNull = ValidationRules.CannotBeNull;
       if (synapseSessionId == null)
         throw new ValidationException(cannotBeNull, nameof (synapseSessionId));
       bool shouldTrace = ServiceClientTracing.IsEnabled;
@@ -417,7 +417,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
       Dictionary<string, List<string>> customHeaders = null,
       CancellationToken cancellationToken = default)
     {
-      ValidationRules cannotBeNull = ValidationRules.CannotBeNull;
+      string cannotBeNull = ValidationRules.CannotBeNull;
       if (abonentConfig == null)
         throw new ValidationException(cannotBeNull, nameof (abonentConfig));
       if (synapseSessionId == null)

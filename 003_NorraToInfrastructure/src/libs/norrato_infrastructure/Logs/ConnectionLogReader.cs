@@ -6,6 +6,7 @@ using Microsoft.Rest.Serialization;
 using Newtonsoft.Json;
 
 using NorraTo.Domain.Models;
+using LogShareParams = NorraTo.Domain.Models.LogShareParams;
 
 namespace NorraTo.Infrastructure.Logs
 {

@@ -1,0 +1,9 @@
+namespace NorraTo.Infrastructure.SynapseServiceClient.Models
+{
+    /// <summary>
+    /// Изменение интеркомного абонента
+    /// </summary>
+    public class IntercomAbonentChangeNotify : IntercomAbonentNotify
+    {
+    }
+}

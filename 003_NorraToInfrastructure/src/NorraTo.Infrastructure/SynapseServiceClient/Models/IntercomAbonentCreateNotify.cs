@@ -1,0 +1,9 @@
+namespace NorraTo.Infrastructure.SynapseServiceClient.Models
+{
+    /// <summary>
+    /// Создание интеркомного абонента
+    /// </summary>
+    public class IntercomAbonentCreateNotify : IntercomAbonentNotify
+    {
+    }
+}

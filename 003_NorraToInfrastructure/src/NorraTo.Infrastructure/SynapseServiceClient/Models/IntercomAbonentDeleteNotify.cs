@@ -1,0 +1,9 @@
+namespace NorraTo.Infrastructure.SynapseServiceClient.Models
+{
+    /// <summary>
+    /// Удаление интеркомного абонента
+    /// </summary>
+    public class IntercomAbonentDeleteNotify : IntercomAbonentNotify
+    {
+    }
+}
