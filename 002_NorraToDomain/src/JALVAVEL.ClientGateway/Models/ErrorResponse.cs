@@ -13,7 +13,7 @@ namespace NorraTo.Domain.Models.Redundancy
         {
             var sb = new StringBuilder();
 
-            sb.Append($"Title: {Title}")
+            sb.AppendLine($"Title: {Title}")
                 .AppendLine($"Status: {Status}")
                 .AppendLine($"Detail: {Detail}");
 
