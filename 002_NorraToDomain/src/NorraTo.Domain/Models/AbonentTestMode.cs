@@ -17,6 +17,6 @@ namespace NorraTo.Domain.Models
         LoopAndTone2 = Loop | Tone2,
         ToneAll = Tone | ToneServer,
         Tone2All = Tone2 | Tone2Server,
-        All = LoopAndTone | ToneAll | Tone2All
+        All = LoopAndTone | ToneAll | Tone2All | LoopBack
     }
 }
