@@ -1,7 +1,13 @@
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
+using MediatR;
 using Microsoft.Extensions.DependencyInjection;
+using NorraTo.Application.Exceptions;
 using NorraTo.Application.Store;
+using NorraTo.Application.UseCases.Authorization.Commands;
+using NorraTo.Application.UseCases.Communications.Commands;
+using NorraTo.Application.UseCases.SystemCommands.Commands;
 using Xunit;
 
 namespace NorraTo.Tests
@@ -18,6 +24,59 @@ namespace NorraTo.Tests
             Assert.Equal(StoreState.StateEnum.Worked, store.State.GetState());
             Assert.Equal("admin", store.Users.Current.Login);
             Assert.Equal(3, store.Devices.Count());
+            Assert.Equal(6, store.Abonents.Count);
+            Assert.Equal(new[] { "admin", "oper" }, store.Users.Select(u => u.Login).OrderBy(x => x));
+            Assert.Equal("Simple", Assert.Single(store.Boards).Title);
+        }
+
+        [Fact]
+        public async Task J1_login_with_a_wrong_password_is_refused_with_the_clients_message()
+        {
+            using var standIn = new StandIn();
+            var program = standIn.Compose();
+
+            var e = await Assert.ThrowsAsync<BusinessLogicException>(() =>
+                program.GetRequiredService<IMediator>().Send(new UserLoginCommand { Login = "admin", Password = "wrong", WorkstationId = "test" }));
+
+            Assert.Equal("Некорректный логин/пароль", e.InnerException.Message);
+            Assert.Equal(StoreState.StateEnum.NotInited, program.GetRequiredService<DomainStore>().State.GetState());
+        }
+
+        [Fact]
+        public async Task J2_logout_empties_the_store_and_exit_shuts_the_proxy_down()
+        {
+            IMediator mediator;
+            using (var standIn = new StandIn())
+            {
+                var program = await standIn.LogIn();
+                mediator = program.GetRequiredService<IMediator>();
+                var store = program.GetRequiredService<DomainStore>();
+
+                await mediator.Send(new UserLogoutCommand { IsAppExit = false, Force = false });
+
+                Assert.Equal(StoreState.StateEnum.NotInited, store.State.GetState());
+                Assert.Empty(store.Devices);
+                var e = await Assert.ThrowsAsync<BusinessLogicException>(() => mediator.Send(new ShutdownProxyCommand()));
+                Assert.Equal("Хранилище не проинициализровано", e.Message);
+            }
+
+            // The server is gone: a plain logout calls nothing, an exit still asks it to shut the proxy down.
+            await mediator.Send(new UserLogoutCommand());
+            await Assert.ThrowsAsync<HttpRequestException>(() => mediator.Send(new UserLogoutCommand { IsAppExit = true }));
+            await mediator.Send(new UserLogoutCommand { IsAppExit = true, Force = true });
+        }
+
+        [Fact]
+        public async Task J3_a_change_made_by_another_session_reaches_the_store()
+        {
+            using var standIn = new StandIn();
+            var admin = (await standIn.LogIn()).GetRequiredService<DomainStore>();
+            var oper = await standIn.LogIn("oper", "oper");
+
+            var id = await oper.GetRequiredService<IMediator>().Send(new Connect2AbonentsCommand { IdAbonent1 = "abn-1-1", IdAbonent2 = "abn-2-1" });
+
+            await StandIn.Eventually(() => admin.Abonents.GetById("abn-2-1").Communication?.Id == id);
+            Assert.Equal("oper", admin.Abonents.GetById("abn-1-1").Communication.UserCreated);
         }
     }
 }
