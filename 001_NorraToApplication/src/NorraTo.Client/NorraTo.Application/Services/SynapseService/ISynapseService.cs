@@ -294,7 +294,7 @@ namespace NorraTo.Application.Services.SynapseService
         internal override void ValidateAndPrepare(DomainStore domainStore)
         {
             _operatorBoardForChange = domainStore.Boards.GetById(Id);
-            _switchBoardAbonentPlaceHolders = SwitchBoardAbonentIds.Select(x => string.IsNullOrEmpty(x) ? new AbonentPlaceHolder() : new AbonentPlaceHolder(domainStore.Abonents.GetById(x)));
+            _switchBoardAbonentPlaceHolders = SwitchBoardAbonentIds.Select(x => string.IsNullOrEmpty(x) ? new AbonentPlaceHolder() : new AbonentPlaceHolder(domainStore.Abonents.GetById(x))).ToList();
         }
 
         internal override void Process(DomainStore domainStore)
