@@ -97,11 +97,11 @@ namespace NorraTo.Application.UseCases.Abonents.Commands
                 Abonent abonentCopy = abonent.Clone();
                 if (request.Enable)
                 {
-                    abonentCopy.AddTestMode(AbonentTestMode.Tone2);
+                    abonentCopy.AddTestMode(AbonentTestMode.Tone);
                 }
                 else
                 {
-                    abonentCopy.RemoveTestMode(AbonentTestMode.Tone2);
+                    abonentCopy.RemoveTestMode(AbonentTestMode.Tone);
                 }
 
                 await _synapseService.UpdateAbonent(abonentCopy);
