@@ -60,7 +60,7 @@ namespace NorraTo.Application.UseCases.Devices.Commands
         {
             try
             {
-                var oldDevice = _domainStore.Devices.GetById(request.Id);
+                var oldDevice = _domainStore.Devices.GetById(request.Id, false);
                 var newDevice = oldDevice.Clone();
 
                 newDevice.ChangeEnable(request.Enabled);
