@@ -77,7 +77,7 @@ namespace NorraTo.Application.UseCases.Devices.Commands
             RuleFor(x => x.Id).NotEmpty().WithMessage("Не указан идентификатор устройства");
             RuleFor(x => x.Id).Must(x => _domainStore.Devices.GetFullList().Any(o => o.Id == x))
                                 .When(x => !string.IsNullOrEmpty(x.Id)).WithMessage("Устройство с заданным идентификатором не найдено");
-            RuleFor(x => x.Id).Must(x => _domainStore.Devices.GetById(x).Enabled)
+            RuleFor(x => x.Id).Must(x => _domainStore.Devices.GetById(x, false).Enabled)
                                 .When(x => !string.IsNullOrEmpty(x.Id) && _domainStore.Devices.GetFullList().Any(o => o.Id == x.Id)).WithMessage("Устройство не доступно для работы");
         }
 
