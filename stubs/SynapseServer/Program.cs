@@ -1,7 +1,7 @@
 // Stand-in for the Synapse server (an outside server that commands intercom devices),
 // written for NorraTo's tests and local runs; it is not part of the product.
 // It keeps in memory what clients send and answers from that, starting from seed.json beside it.
-// Routes and wire shapes: the REST contract in the project's brief and shared/gaps/synapse-api.md.
+// Routes and wire shapes: the "Synapse API" section of README.md (and shared/gaps/synapse-api.md).
 // It holds no licence key: api/license answers an empty KeyId and no items.
 using System.Globalization;
 using System.Text.Json;
