@@ -16,6 +16,7 @@ using NorraTo.Application.UseCases.Boards.Commands;
 using NorraTo.Domain.Models;
 using NorraTo.Infrastructure;
 using NorraTo.Infrastructure.SynapseServiceClient;
+using NorraTo.Wpf.ViewModels;
 
 namespace NorraTo.Wpf
 {
@@ -49,6 +50,7 @@ namespace NorraTo.Wpf
             });
             services.AddTransient<LoginWindow>();
             services.AddTransient<MainWindow>();
+            services.AddScoped<ViewModelFactory>();
 
             _serviceProvider = services.BuildServiceProvider();
             _serviceProvider.ConfigureNorraToInfrastructure();

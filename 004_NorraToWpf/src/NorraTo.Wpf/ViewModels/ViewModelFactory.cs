@@ -1,0 +1,24 @@
+using System;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace NorraTo.Wpf.ViewModels
+{
+    /// <summary>
+    /// Создаёт модели представления, которым кроме служб нужен элемент (устройство, абонент, ...).
+    /// Службы берутся из области программы, в которой зарегистрирована сама фабрика.
+    /// </summary>
+    public class ViewModelFactory
+    {
+        private readonly IServiceProvider _serviceProvider;
+
+        public ViewModelFactory(IServiceProvider serviceProvider)
+        {
+            _serviceProvider = serviceProvider;
+        }
+
+        private T Create<T>(params object[] parameters)
+        {
+            return ActivatorUtilities.CreateInstance<T>(_serviceProvider, parameters);
+        }
+    }
+}
