@@ -15,6 +15,19 @@ var app = builder.Build();
 var db = JsonSerializer.Deserialize<Db>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
 var gate = new SemaphoreSlim(1);
 
+// Log folders of its own: the setting LogRoot (--LogRoot <dir>), else a new temp folder per process.
+// The folder names in ServerConfig (seed.json) are made full paths under it; server 2's paths stay null.
+var logRoot = app.Configuration["LogRoot"] ?? Directory.CreateTempSubdirectory("synapse-stand-in-").FullName;
+string LogFolder(JsonNode o, string key)
+{
+    o[key] = Directory.CreateDirectory(Path.Combine(logRoot, Str(o, key))).FullName;
+    return Str(o, key);
+}
+var operationLog = LogFolder(db.ServerConfig["LogShareParams"], "Server1OperationLogPath");
+LogFolder(db.ServerConfig["LogShareParams"], "Server1AudioLogPath");
+LogFolder(db.ServerConfig["AudioLogConfig"], "Path");
+app.Logger.LogInformation("Operation log: {Folder}", operationLog);
+
 string Sid(HttpContext c) => c.Request.Headers["Synapse-SessionId"].ToString();
 Session Me(HttpContext c) => db.Sessions[Sid(c)];
 string Str(JsonNode o, string key) => o?[key]?.ToString();
@@ -29,6 +42,17 @@ IResult Fail(int status, string title, string detail) =>
 IResult NotFound(string what, string id) => Fail(404, "Не найдено", $"{what} {id} не найден");
 IResult Refuse(string detail) => Fail(422, "Запрос отклонён", detail);
 IResult NoSession() => Fail(401, "Сессия не найдена", "Неизвестный или отсутствующий Synapse-SessionId");
+
+// Operation log, as the real server writes it: one line per connection operation into operation_log-yyyy-MM-dd.log,
+// "yyyy-MM-dd HH:mm:ss.fff @ login @ CreateConnection|BlockConnection|DeleteConnection @ {"type":"Connection","value":{...}}"
+// (unblocking is a BlockConnection line with "Blocked":false).
+void LogConnection(HttpContext c, string operation, JsonObject conn)
+{
+    var now = DateTime.Now;
+    var item = new JsonObject { ["type"] = "Connection", ["value"] = conn.DeepClone() };
+    File.AppendAllText(Path.Combine(operationLog, $"operation_log-{now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}.log"),
+        $"{now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture)} @ {Str(Find(db.Users, Me(c).UserId), "Name")} @ {operation} @ {item.ToJsonString()}\n");
+}
 
 // Every accepted change goes to every session's queue, the caller's included.
 void Publish(string type, string key, JsonNode payload)
@@ -63,11 +87,12 @@ IResult Delete(List<JsonObject> list, string id, string what, string notify, str
     return Results.Ok();
 }
 
-IResult Block(string id, bool blocked)
+IResult Block(HttpContext c, string id, bool blocked)
 {
     var conn = Find(db.Connections, id);
     if (conn is null) return NotFound("Соединение", id);
     conn["Blocked"] = blocked;
+    LogConnection(c, "BlockConnection", conn);
     Publish("ConnectionChangeNotify", "Info", conn);
     return Results.Ok();
 }
@@ -181,7 +206,7 @@ api.MapPut("device", (JsonObject b) =>
     Publish("DeviceChangeNotify", "Info", info);
     return Results.Ok();
 });
-api.MapDelete("device/{id}", (string id) =>
+api.MapDelete("device/{id}", (string id, HttpContext c) =>
 {
     var dev = Find(db.Devices, id);
     if (dev is null) return NotFound("Устройство", id);
@@ -189,6 +214,7 @@ api.MapDelete("device/{id}", (string id) =>
     foreach (var conn in db.Connections.Where(x => Members(x).Any(ids.Contains)).ToList())
     {
         db.Connections.Remove(conn);
+        LogConnection(c, "DeleteConnection", conn);
         Publish("ConnectionDeleteNotify", "ConnectionId", Str(conn, "Id"));
     }
     db.Devices.Remove(dev);
@@ -214,12 +240,10 @@ api.MapPost("group", (JsonObject b) => Create(db.Groups, b, "GroupCreateNotify")
 api.MapPut("group", (JsonObject b) => Replace(db.Groups, b, "Группа", "GroupChangeNotify"));
 api.MapDelete("group/{id}", (string id) =>
 {
-    if (Find(db.Groups, id) is null) return NotFound("Группа", id);
-    foreach (var a in Abonents().Where(a => Str(a, "GroupId") == id))
-    {
-        a["GroupId"] = null;
-        Publish("AbonentNotify", "Info", a);
-    }
+    if (Find(db.Groups, id) is not { } group) return NotFound("Группа", id);
+    // As the real server: a group still assigned to an abonent is not deleted.
+    if (Abonents().Any(a => Str(a, "GroupId") == id))
+        return Refuse($"Невозможно удалить группу {Str(group, "Name")}, т.к. существуют абоненты, которым она назначена");
     return Delete(db.Groups, id, "Группа", "GroupDeleteNotify", "GroupId");
 });
 
@@ -268,12 +292,17 @@ api.MapPost("connection", (JsonObject b, HttpContext c) =>
         ["DateCreated"] = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture)
     };
     db.Connections.Add(conn);
+    LogConnection(c, "CreateConnection", conn);
     Publish("ConnectionCreateNotify", "Info", conn);
     return Results.Ok(Str(conn, "Id"));
 });
-api.MapDelete("connection/{id}", (string id) => Delete(db.Connections, id, "Соединение", "ConnectionDeleteNotify", "ConnectionId"));
-api.MapPut("connection/{id}/block", (string id) => Block(id, true));
-api.MapPut("connection/{id}/unblock", (string id) => Block(id, false));
+api.MapDelete("connection/{id}", (string id, HttpContext c) =>
+{
+    if (Find(db.Connections, id) is { } conn) LogConnection(c, "DeleteConnection", conn);
+    return Delete(db.Connections, id, "Соединение", "ConnectionDeleteNotify", "ConnectionId");
+});
+api.MapPut("connection/{id}/block", (string id, HttpContext c) => Block(c, id, true));
+api.MapPut("connection/{id}/unblock", (string id, HttpContext c) => Block(c, id, false));
 
 api.MapPut("pfl", (JsonObject b, HttpContext c) => { Me(c).Pfl = b; return Results.Ok(); });
 api.MapPut("vu", (JsonObject b, HttpContext c) => { Me(c).Vu = b; return Results.Ok(); });

@@ -7,6 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 using NorraTo.Application.Exceptions;
 using NorraTo.Application.Services;
 using NorraTo.Application.Store;
+using NorraTo.Application.UseCases.Abonents.Commands;
 using NorraTo.Application.UseCases.Boards.Commands;
 using NorraTo.Application.UseCases.Devices.Commands;
 using NorraTo.Application.UseCases.Groups.Commands;
@@ -65,7 +66,7 @@ namespace NorraTo.Tests
         }
 
         [Fact]
-        public async Task J24_groups_are_created_updated_and_deleted()
+        public async Task J24_groups_are_created_updated_and_deleted_once_no_abonent_has_them()
         {
             using var standIn = new StandIn();
             var program = await standIn.LogIn();
@@ -76,6 +77,16 @@ namespace NorraTo.Tests
             await StandIn.Eventually(() => store.Groups.Any(g => g.Id == id && g.Name == "Диспетчерская" && g.Color == 0xFF0000));
             await mediator.Send(new UpdateGroupCommand { Id = id, Name = "Пост", Color = 0x00FF00 });
             await StandIn.Eventually(() => store.Groups.Any(g => g.Id == id && g.Name == "Пост" && g.Color == 0x00FF00));
+            await mediator.Send(new UpdateAbonentCommand { Id = "abn-1-1", Group = store.Groups.GetById(id), Title = "Абонент 1-1" });
+            await StandIn.Eventually(() => store.Abonents.GetById("abn-1-1").Group?.Id == id);
+
+            // The server refuses to delete a group in use; the client keeps working and gets the reason
+            var e = await Assert.ThrowsAsync<BusinessLogicException>(() => mediator.Send(new DeleteGroupCommand { Id = id }));
+            Assert.Equal("Ошибка удаления группы", e.Message);
+            Assert.Equal("Запрос отклонён: Невозможно удалить группу Пост, т.к. существуют абоненты, которым она назначена", e.InnerException.Message);
+            await mediator.Send(new UpdateAbonentCommand { Id = "abn-1-1", Group = null, Title = "Абонент 1-1" });
+            await StandIn.Eventually(() => store.Abonents.GetById("abn-1-1").Group == null);
+            Assert.Equal(StoreState.StateEnum.Worked, store.State.GetState());
             await mediator.Send(new DeleteGroupCommand { Id = id });
             await StandIn.Eventually(() => store.Groups.Count == 0);
         }
@@ -110,8 +121,8 @@ namespace NorraTo.Tests
             var store = program.GetRequiredService<DomainStore>();
             SynIntercomGroupAbonent Member(string id) => new SynIntercomGroupAbonent(id, SynIntercomAbonentTypes.Abonent);
 
-            var id = await mediator.Send(new CreateIntercomGroupCommand { Name = "Смена", Description = "", Abonents = new List<SynIntercomGroupAbonent> { Member("abn-1-1") } });
-            await StandIn.Eventually(() => store.SynIntercomGroups.Any(g => g.Id == id && g.Name == "Смена" && g.Abonents.Count == 1));
+            var id = await mediator.Send(new CreateIntercomGroupCommand { Name = "Смена", Description = "дневная смена", Abonents = new List<SynIntercomGroupAbonent> { Member("abn-1-1") } });
+            await StandIn.Eventually(() => store.SynIntercomGroups.Any(g => g.Id == id && g.Name == "Смена" && g.Description == "дневная смена" && g.Abonents.Count == 1));
             await mediator.Send(new UpdateIntercomGroupCommand { Id = id, Name = "Смена 2", Description = "ночная", Abonents = new List<SynIntercomGroupAbonent> { Member("abn-1-1"), Member("abn-2-1") } });
             await StandIn.Eventually(() => store.SynIntercomGroups.Any(g => g.Id == id && g.Name == "Смена 2" && g.Description == "ночная" && g.Abonents.Count == 2));
             await mediator.Send(new DeleteIntercomGroupCommand { Id = id });

@@ -6,11 +6,12 @@ using System.Threading.Tasks;
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
 using NorraTo.Application.Store;
+using NorraTo.Application.UseCases.Communications.Commands;
 using NorraTo.Application.UseCases.Reports.Commands;
-using NorraTo.Domain.Models;
 using NorraTo.Infrastructure.Logs;
 using OfficeOpenXml;
 using Xunit;
+using State = NorraTo.Infrastructure.Logs.ConnectionLogItem.ConnectionState;
 
 namespace NorraTo.Tests
 {
@@ -21,29 +22,40 @@ namespace NorraTo.Tests
             bool Blocked, string MasterAbonent, TimeSpan ActiveTime) : IConnectionLogStatItem;
 
         [Fact]
-        public async Task J28_connection_log_read_by_dates_goes_into_the_excel_report()
+        public async Task J28_connection_log_the_server_wrote_is_read_by_dates_and_goes_into_the_excel_report()
         {
             using var standIn = new StandIn();
             var program = await standIn.LogIn();
+            var mediator = program.GetRequiredService<IMediator>();
             var store = program.GetRequiredService<DomainStore>();
-            var dir = Directory.CreateTempSubdirectory("norrato-oplog-").FullName;
+            var from = DateTime.Today;
+
+            var id = await mediator.Send(new Connect2AbonentsCommand { IdAbonent1 = "abn-1-1", IdAbonent2 = "abn-2-1" });
+            await StandIn.Eventually(() => store.Abonents.GetById("abn-1-1").Communication?.Id == id);
+            await mediator.Send(new LockConnectionCommand { CommunicationId = id });
+            await StandIn.Eventually(() => store.Abonents.GetById("abn-1-1").Communication.IsBlocked);
+            await mediator.Send(new UnlockConnectionCommand { CommunicationId = id });
+            await StandIn.Eventually(() => !store.Abonents.GetById("abn-1-1").Communication.IsBlocked);
+            await mediator.Send(new DisconnectCommand { CommunicationId = id });
+            await StandIn.Eventually(() => !store.Abonents.GetById("abn-1-1").HasConnection);
+
+            // As LogVM reads it: over the paths the store got from the server (server 2 names no second copy)
+            var share = store.ServerConfig.Config.ShareParams;
+            Assert.True(Path.IsPathFullyQualified(share.Server1OperationLogPath) && Directory.Exists(share.Server1AudioLogPath) && share.Server2OperationLogPath == null);
+            var items = new ConnectionLogReader(share).Read(new LogFilter { From = from, To = DateTime.Now });
+            Assert.Equal(new[] { State.Created, State.Changed, State.Changed, State.Deleted }, items.Select(x => x.State));
+            Assert.Equal(new bool?[] { false, true, false, false }, items.Select(x => x.LogConnection.Blocked));
+            Assert.All(items, x => Assert.True(x.OperatorName == "admin" && x.LogConnection.Id == id && x.LogDate >= from));
+
+            var item = items[1];
+            var c = item.LogConnection;
+            var row = new Row(item.LogDate, "Изменено", item.OperatorName, string.Join("; ", c.Abonents),
+                string.Join("; ", store.Abonents.Where(x => c.Abonents.Contains(x.Id)).Select(x => x.Title)),
+                c.Blocked ?? false, c.MasterAbonent ?? "", TimeSpan.Zero);
+            var path = Path.Combine(Directory.CreateTempSubdirectory("norrato-report-").FullName, "Лог соединений.xlsx");
             try
             {
-                var connection = "{\"type\":\"Connection\",\"value\":{\"Id\":\"c-1\",\"Abonents\":[\"abn-1-1\",\"abn-2-1\"],\"Blocked\":true}}";
-                File.WriteAllText(Path.Combine(dir, "operation_log-2026-12-01.log"),
-                    $"2026-12-01 10:00:00 @ oper @ CreateConnection @ {connection}\n2026-12-01 10:00:05 @ oper @ Login\n");
-                File.WriteAllText(Path.Combine(dir, "operation_log-2026-11-30.log"), $"2026-11-30 09:00:00 @ admin @ DeleteConnection @ {connection}\n");
-
-                var item = Assert.Single(new ConnectionLogReader(new LogShareParams { Server1OperationLogPath = dir })
-                    .Read(new LogFilter { From = new DateTime(2026, 12, 1), To = new DateTime(2026, 12, 1, 23, 59, 59) }));
-                Assert.Equal(ConnectionLogItem.ConnectionState.Created, item.State);
-
-                var c = item.LogConnection;
-                var row = new Row(item.LogDate, "Создано", item.OperatorName, string.Join("; ", c.Abonents),
-                    string.Join("; ", store.Abonents.Where(x => c.Abonents.Contains(x.Id)).Select(x => x.Title)),
-                    c.Blocked ?? false, c.MasterAbonent ?? "", TimeSpan.Zero);
-                var path = Path.Combine(dir, "Лог соединений.xlsx");
-                await program.GetRequiredService<IMediator>().Send(new ConnectionLogReportCommand
+                await mediator.Send(new ConnectionLogReportCommand
                 {
                     FilePath = path,
                     ConnectionLogItems = new List<IConnectionLogItem> { row },
@@ -52,12 +64,12 @@ namespace NorraTo.Tests
 
                 using var excel = new ExcelPackage(new FileInfo(path));
                 var sheet = excel.Workbook.Worksheets["Соединения"];
-                Assert.Equal(new object[] { "2026-12-01 10:00:00", "Создано", "oper", "abn-1-1; abn-2-1", "Абонент 1-1; Абонент 2-1", "Да" },
+                Assert.Equal(new object[] { item.LogDate.ToString("yyyy-MM-dd HH:mm:ss"), "Изменено", "admin", "abn-1-1; abn-2-1", "Абонент 1-1; Абонент 2-1", "Да" },
                     Enumerable.Range(1, 6).Select(col => sheet.Cells[2, col].Value).ToArray());
             }
             finally
             {
-                Directory.Delete(dir, true);
+                Directory.Delete(Path.GetDirectoryName(path), true);
             }
         }
     }

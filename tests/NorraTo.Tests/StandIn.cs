@@ -20,7 +20,7 @@ namespace NorraTo.Tests
 {
     /// <summary>
     /// Starts the Synapse stand-in (stubs/SynapseServer) on two free loopback ports (servers A and B)
-    /// and composes the program's services against it, as App does.
+    /// and composes the program's services against it, as App does. Its log folders lie in a temp folder, removed on Dispose.
     /// </summary>
     public sealed class StandIn : IDisposable
     {
@@ -28,6 +28,7 @@ namespace NorraTo.Tests
 
         public string Url { get; }
         public string ServerBUrl { get; }
+        private readonly string _logRoot = Directory.CreateTempSubdirectory("norrato-stand-in-").FullName;
 
         public StandIn()
         {
@@ -37,7 +38,7 @@ namespace NorraTo.Tests
             while (!File.Exists(Path.Combine(root, "NorraTo.sln")))
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             var dll = Path.Combine(root, "stubs", "SynapseServer", "bin", "Debug", "net10.0", "SynapseServer.dll");
-            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls \"{Url.TrimEnd('/')};{ServerBUrl.TrimEnd('/')}\"")
+            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls \"{Url.TrimEnd('/')};{ServerBUrl.TrimEnd('/')}\" --LogRoot \"{_logRoot}\"")
             {
                 WorkingDirectory = Path.GetDirectoryName(dll),
                 RedirectStandardOutput = true,
@@ -108,7 +109,9 @@ namespace NorraTo.Tests
         public void Dispose()
         {
             _process.Kill(true);
+            _process.WaitForExit();
             _process.Dispose();
+            Directory.Delete(_logRoot, true);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace NorraTo.Application.Services.SynapseService
 		Task ShutdownProxyAsync();
 		Task SetToneFrequency( int frequency );
 
-		Task<string> CreateIntercomGroup( string name, List<SynIntercomGroupAbonent> abonents );
+		Task<string> CreateIntercomGroup( string name, string description, List<SynIntercomGroupAbonent> abonents );
 		Task UpdateIntercomGroup( SynIntercomGroup group );
 		Task DeleteIntercomGroup( string id );
 

@@ -607,11 +607,12 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
             await client.ChangeMixerConfigAsync(model, _sessionId);
         }
 
-        public async System.Threading.Tasks.Task<string> CreateIntercomGroup(string name, System.Collections.Generic.List<NorraTo.Domain.Models.SynIntercomGroupAbonent> abonents)
+        public async System.Threading.Tasks.Task<string> CreateIntercomGroup(string name, string description, System.Collections.Generic.List<NorraTo.Domain.Models.SynIntercomGroupAbonent> abonents)
         {
             var config = new NorraTo.Infrastructure.SynapseServiceClient.Models.SynIntercomGroup
             {
                 Name = name,
+                Description = description,
                 Abonents = abonents.Select(x => new NorraTo.Infrastructure.SynapseServiceClient.Models.SynIntercomGroupAbonent(x.AbonentId, Mappers.ToApi(x.Type))).ToList()
             };
             var client = CreateServerAPIClient(true);

@@ -76,7 +76,7 @@ namespace NorraTo.Application.UseCases.SynIntercom.Commands
         {
             try
             {
-                return await _synapseService.CreateIntercomGroup(request.Name, request.Abonents);
+                return await _synapseService.CreateIntercomGroup(request.Name, request.Description, request.Abonents);
             }
             catch (global::System.Exception e)
             {
