@@ -51,6 +51,9 @@ namespace NorraTo.Wpf
             services.AddTransient<LoginWindow>();
             services.AddTransient<MainWindow>();
             services.AddScoped<ViewModelFactory>();
+            services.AddTransient<ConnectionsVM>();
+            services.AddTransient<LogVM>();
+            services.AddTransient<LicenseVM>();
 
             _serviceProvider = services.BuildServiceProvider();
             _serviceProvider.ConfigureNorraToInfrastructure();

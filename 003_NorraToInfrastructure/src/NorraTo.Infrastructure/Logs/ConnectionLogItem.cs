@@ -11,7 +11,11 @@ namespace NorraTo.Infrastructure.Logs
             Retrospective = 1,
             Created = 2,
             Changed = 3,
-            Deleted = 4
+            Deleted = 4,
+            None = Undefined,
+            ConnectTry = Retrospective,
+            Removed = Deleted,
+            Disconnect = Deleted
         };
 
         public ConnectionLogItem(JsonLogItem<NorraTo.Infrastructure.SynapseServiceClient.Models.Connection> connection)

@@ -1,6 +1,5 @@
 using NorraTo.Application.Store;
 using NorraTo.Application.UseCases.Reports.Commands;
-using NorraTo.Domain.Interfaces;
 using NorraTo.Domain.Models;
 using NorraTo.Infrastructure.Logs;
 using System;

@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Extensions.DependencyInjection;
+using NorraTo.Domain.Models.Redundancy.Enums;
 
 namespace NorraTo.Wpf.ViewModels
 {
@@ -19,6 +20,21 @@ namespace NorraTo.Wpf.ViewModels
         private T Create<T>(params object[] parameters)
         {
             return ActivatorUtilities.CreateInstance<T>(_serviceProvider, parameters);
+        }
+
+        public AbonentsFilterVM CreateAbonentsFilterVM()
+        {
+            return Create<AbonentsFilterVM>();
+        }
+
+        public EditRedundancyConfigDialogVM CreateEditRedundancyConfigDialogVM(RedundancyRole server)
+        {
+            return Create<EditRedundancyConfigDialogVM>(server);
+        }
+
+        public EditRedundancyParamsDialogVM CreateEditRedundancyParamsDialogVM(RedundancyRole server)
+        {
+            return Create<EditRedundancyParamsDialogVM>(server);
         }
     }
 }

@@ -5,6 +5,7 @@ using NorraTo.Application.Store;
 using NorraTo.Application.UseCases.Reports.Commands;
 using NorraTo.Domain.Models;
 using NorraTo.Infrastructure.Logs;
+using NorraTo.Wpf.Extensions;
 using NorraTo.Wpf.Windows;
 using System;
 using System.Collections.Generic;
@@ -69,6 +70,24 @@ namespace NorraTo.Wpf.ViewModels
                 _filterAbonents = value;
                 AbonentsFilterView = string.Join("; ", _filterAbonents.Select(x => x.Id));
             }
+        }
+
+        public LogVM(IMediator mediatr, DomainStore store, ILogger<LogVM> logger, ViewModelFactory vmFactory)
+        {
+            _logger = logger;
+            _mediatr = mediatr;
+            _store = store;
+            _vmFactory = vmFactory;
+
+            ApplyFilterCommand = new DelegateCommand(ApplyFilter);
+            SelectAbonentsCommand = new DelegateCommand(SelectAbonents);
+            ReportCommand = new DelegateCommand(Report);
+            DownloadAudioLogsCommand = new DelegateCommand(DownloadAudioLogs);
+            ConnectionLogs = new ObservableCollection<IConnectionLogItem>();
+            ConnectionStatLogs = new ObservableCollection<IConnectionLogStatItem>();
+            FilterFrom = DateTime.Today;
+            FilterTo = DateTime.Now;
+            FilterAbonents = new List<Abonent>();
         }
 
         private void ApplyFilter(object obj)

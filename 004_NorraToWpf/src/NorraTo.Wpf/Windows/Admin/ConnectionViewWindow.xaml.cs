@@ -1,4 +1,3 @@
-using NorraTo.Application.Abonents.Queries.GetActiveConnections;
 using NorraTo.Infrastructure;
 using NorraTo.Wpf.ViewModels;
 using System;
