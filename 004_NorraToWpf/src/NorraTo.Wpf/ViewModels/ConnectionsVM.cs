@@ -48,9 +48,9 @@ namespace NorraTo.Wpf.ViewModels
             _logger = logger;
 
             VisibleActiveConnections = new ObservableCollection<ActiveConnectionView>();
-            DisconnectCommand = new AsyncCommand(_ => Disconnect());
-            LockCommand = new AsyncCommand(_ => Lock());
-            UnlockCommand = new AsyncCommand(_ => Unlock());
+            DisconnectCommand = new AsyncCommand(_ => Send(new DisconnectCommand { CommunicationId = SelectedConnection?.Communication.Id }));
+            LockCommand = new AsyncCommand(_ => Send(new LockConnectionCommand { CommunicationId = SelectedConnection?.Communication.Id }));
+            UnlockCommand = new AsyncCommand(_ => Send(new UnlockConnectionCommand { CommunicationId = SelectedConnection?.Communication.Id }));
 
             _store.Devices.ChangedFullList.Event += DevicesChanged;
             BindAbonents();
@@ -97,11 +97,14 @@ namespace NorraTo.Wpf.ViewModels
             CheckColums?.Invoke();
         }
 
-        private async Task Disconnect()
+        /// <summary>
+        /// Разъединение, блокировка или разблокировка выбранного соединения
+        /// </summary>
+        private async Task Send(IRequest command)
         {
             try
             {
-                await _mediatr.Send(new DisconnectCommand { CommunicationId = SelectedConnection?.Communication.Id });
+                await _mediatr.Send(command);
             }
             catch (ValidationException valEx)
             {
@@ -113,49 +116,7 @@ namespace NorraTo.Wpf.ViewModels
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex, "Error disconnect command");
-                MessageBox.Show("Извините, непредвиденная ошибка! Повторите попытку позднее.", SystemSettings.AppName, MessageBoxButton.OK, MessageBoxImage.Hand);
-            }
-        }
-
-        private async Task Lock()
-        {
-            try
-            {
-                await _mediatr.Send(new LockConnectionCommand { CommunicationId = SelectedConnection?.Communication.Id });
-            }
-            catch (ValidationException valEx)
-            {
-                MessageBox.Show(valEx.Errors.FirstOrDefault()?.ErrorMessage, SystemSettings.AppName, MessageBoxButton.OK, MessageBoxImage.Hand);
-            }
-            catch (BusinessLogicException blEx)
-            {
-                MessageBox.Show(blEx.Message, SystemSettings.AppName, MessageBoxButton.OK, MessageBoxImage.Hand);
-            }
-            catch (Exception ex)
-            {
-                _logger.LogError(ex, "Error lock connection command");
-                MessageBox.Show("Извините, непредвиденная ошибка! Повторите попытку позднее.", SystemSettings.AppName, MessageBoxButton.OK, MessageBoxImage.Hand);
-            }
-        }
-
-        private async Task Unlock()
-        {
-            try
-            {
-                await _mediatr.Send(new UnlockConnectionCommand { CommunicationId = SelectedConnection?.Communication.Id });
-            }
-            catch (ValidationException valEx)
-            {
-                MessageBox.Show(valEx.Errors.FirstOrDefault()?.ErrorMessage, SystemSettings.AppName, MessageBoxButton.OK, MessageBoxImage.Hand);
-            }
-            catch (BusinessLogicException blEx)
-            {
-                MessageBox.Show(blEx.Message, SystemSettings.AppName, MessageBoxButton.OK, MessageBoxImage.Hand);
-            }
-            catch (Exception ex)
-            {
-                _logger.LogError(ex, "Error unlock connection command");
+                _logger.LogError(ex, "Error connection command");
                 MessageBox.Show("Извините, непредвиденная ошибка! Повторите попытку позднее.", SystemSettings.AppName, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
