@@ -78,68 +78,54 @@ namespace NorraTo.Wpf
 
         private async void RedundancyConfigA_Click(object sender, RoutedEventArgs e)
         {
-            await EditRedundancyConfig(RedundancyRole.A);
+            var vm = _serviceProvider.GetRequiredService<ViewModelFactory>().CreateEditRedundancyConfigDialogVM(RedundancyRole.A);
+            await EditRedundancy(vm.Load, new EditRedundancyConfigDialogWindow(vm), vm.Save);
         }
 
         private async void RedundancyConfigB_Click(object sender, RoutedEventArgs e)
         {
-            await EditRedundancyConfig(RedundancyRole.B);
+            var vm = _serviceProvider.GetRequiredService<ViewModelFactory>().CreateEditRedundancyConfigDialogVM(RedundancyRole.B);
+            await EditRedundancy(vm.Load, new EditRedundancyConfigDialogWindow(vm), vm.Save);
         }
 
         private async void RedundancyParamsA_Click(object sender, RoutedEventArgs e)
         {
-            await EditRedundancyParams(RedundancyRole.A);
+            var vm = _serviceProvider.GetRequiredService<ViewModelFactory>().CreateEditRedundancyParamsDialogVM(RedundancyRole.A);
+            await EditRedundancy(vm.Load, new EditRedundancyParamsDialogWindow(vm), vm.Save);
         }
 
         private async void RedundancyParamsB_Click(object sender, RoutedEventArgs e)
         {
-            await EditRedundancyParams(RedundancyRole.B);
-        }
-
-        private async Task EditRedundancyConfig(RedundancyRole server)
-        {
-            try
-            {
-                var vm = _serviceProvider.GetRequiredService<ViewModelFactory>().CreateEditRedundancyConfigDialogVM(server);
-                var error = await vm.Load();
-                if (error == null && ShowRedundancyDialog(new EditRedundancyConfigDialogWindow(vm)))
-                    error = await vm.Save();
-                if (error != null)
-                    ShowError(error);
-            }
-            catch (BusinessLogicException ex)
-            {
-                ShowError(ex.Message);
-            }
-        }
-
-        private async Task EditRedundancyParams(RedundancyRole server)
-        {
-            try
-            {
-                var vm = _serviceProvider.GetRequiredService<ViewModelFactory>().CreateEditRedundancyParamsDialogVM(server);
-                var error = await vm.Load();
-                if (error == null && ShowRedundancyDialog(new EditRedundancyParamsDialogWindow(vm)))
-                    error = await vm.Save();
-                if (error != null)
-                    ShowError(error);
-            }
-            catch (BusinessLogicException ex)
-            {
-                ShowError(ex.Message);
-            }
+            var vm = _serviceProvider.GetRequiredService<ViewModelFactory>().CreateEditRedundancyParamsDialogVM(RedundancyRole.B);
+            await EditRedundancy(vm.Load, new EditRedundancyParamsDialogWindow(vm), vm.Save);
         }
 
         /// <summary>
+        /// Читает данные сервера, показывает диалог и по OK записывает их; текст ошибки команды показывается сообщением.
         /// Окна резервирования сами не затемняют главное окно: это делается здесь
         /// </summary>
-        private bool ShowRedundancyDialog(Window dialog)
+        private async Task EditRedundancy(Func<Task<string>> load, Window dialog, Func<Task<string>> save)
         {
-            dialog.Owner = this;
-            ShowBlackout();
-            var result = dialog.ShowDialog();
-            HideBlackout();
-            return result == true;
+            try
+            {
+                var error = await load();
+                if (error == null)
+                {
+                    dialog.Owner = this;
+                    ShowBlackout();
+                    var result = dialog.ShowDialog();
+                    HideBlackout();
+                    if (result == true)
+                        error = await save();
+                }
+
+                if (error != null)
+                    ShowError(error);
+            }
+            catch (BusinessLogicException ex)
+            {
+                ShowError(ex.Message);
+            }
         }
 
         private static void ShowError(string message)
