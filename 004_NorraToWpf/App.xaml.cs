@@ -51,6 +51,7 @@ namespace NorraTo.Wpf
             services.AddTransient<LoginWindow>();
             services.AddTransient<MainWindow>();
             services.AddScoped<ViewModelFactory>();
+            services.AddTransient<SettingsVM>();
 
             _serviceProvider = services.BuildServiceProvider();
             _serviceProvider.ConfigureNorraToInfrastructure();

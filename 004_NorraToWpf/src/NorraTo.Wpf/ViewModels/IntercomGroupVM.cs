@@ -1,7 +1,6 @@
 using FluentValidation;
 using Microsoft.Extensions.Logging;
 using NorraTo.Application.Exceptions;
-using NorraTo.Application.Queries.Synapse;
 using NorraTo.Application.Store;
 using NorraTo.Application.UseCases.SynIntercom.Commands;
 using NorraTo.Domain.Models;

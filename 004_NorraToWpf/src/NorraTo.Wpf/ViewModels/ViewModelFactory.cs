@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Extensions.DependencyInjection;
+using NorraTo.Domain.Models;
 
 namespace NorraTo.Wpf.ViewModels
 {
@@ -19,6 +20,32 @@ namespace NorraTo.Wpf.ViewModels
         private T Create<T>(params object[] parameters)
         {
             return ActivatorUtilities.CreateInstance<T>(_serviceProvider, parameters);
+        }
+
+        public DeviceVM CreateDeviceVM(Device device)
+        {
+            return Create<DeviceVM>(device);
+        }
+
+        public DevicesFilterVM CreateDevicesFilterVM()
+        {
+            return Create<DevicesFilterVM>();
+        }
+
+        // Для нового элемента (null) Create<T> не найдёт конструктор, поэтому типы аргументов задаются явно.
+        public UserVM CreateUserVM(User user, bool forPasswordChange)
+        {
+            return (UserVM)ActivatorUtilities.CreateFactory(typeof(UserVM), new[] { typeof(User), typeof(bool) })(_serviceProvider, new object[] { user, forPasswordChange });
+        }
+
+        public GroupVM CreateGroupVM(Group group)
+        {
+            return (GroupVM)ActivatorUtilities.CreateFactory(typeof(GroupVM), new[] { typeof(Group) })(_serviceProvider, new object[] { group });
+        }
+
+        public IntercomGroupVM CreateIntercomGroupVM(SynIntercomGroup group)
+        {
+            return (IntercomGroupVM)ActivatorUtilities.CreateFactory(typeof(IntercomGroupVM), new[] { typeof(SynIntercomGroup) })(_serviceProvider, new object[] { group });
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
 using Button = System.Windows.Controls.Button;
@@ -86,13 +87,13 @@ namespace NorraTo.Wpf
         private void ListBox_OnDoubleClick(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            if (sender is ListBox lb)
+            if (sender is Selector lb)
                 lb.MouseLeftButtonUp += ListBox_OnMouseLeftButtonUp;
 		}
 
 		private void ListBox_OnMouseLeftButtonUp(object sender, RoutedEventArgs e)
 		{
-			if (sender is ListBox lb)
+			if (sender is Selector lb)
             {
                 lb.MouseLeftButtonUp -= ListBox_OnMouseLeftButtonUp;
             	if (lb == UserListBox)
@@ -103,6 +104,9 @@ namespace NorraTo.Wpf
                 
                 if (lb == BoardListBox)
             	    _vm.EditBoardCommand.Execute(null);
+
+                if (lb == IntercomGroupListBox)
+                    _vm.EditIntercomGroupCommand.Execute(null);
             }
         }
 
