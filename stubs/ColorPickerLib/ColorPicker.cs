@@ -90,7 +90,7 @@ namespace ColorPickerLib.Controls
             popupBorder.SetValue(Border.BorderThicknessProperty, new Thickness(1));
             popupBorder.AppendChild(palette);
 
-            var popup = new FrameworkElementFactory(typeof(Popup), "PART_ColorPickerPalettePopup");
+            var popup = new FrameworkElementFactory(typeof(Popup));
             popup.SetValue(Popup.StaysOpenProperty, false);
             popup.SetBinding(Popup.IsOpenProperty, new Binding(nameof(IsOpen))
             {

@@ -239,12 +239,9 @@ namespace NorraTo.Wpf.ViewModels
             }
         }
 
-        /// <summary>
-        /// Открывает конфигурацию поля в окне оператора.
-        /// </summary>
         private void EditBoard(OperatorBoard board)
         {
-            // Заглушка: окно оператора в режиме конфигурации открывает задача о конфигурации поля.
+            // Заглушка: OperatorWindow в режиме конфигурации поля открывает здесь задача о конфигурации поля.
         }
 
         private async Task UpdateDeviceSoftware()
