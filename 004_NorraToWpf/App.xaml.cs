@@ -54,6 +54,7 @@ namespace NorraTo.Wpf
             services.AddTransient<ConnectionsVM>();
             services.AddTransient<LogVM>();
             services.AddTransient<LicenseVM>();
+            services.AddTransient<SettingsVM>();
 
             _serviceProvider = services.BuildServiceProvider();
             _serviceProvider.ConfigureNorraToInfrastructure();

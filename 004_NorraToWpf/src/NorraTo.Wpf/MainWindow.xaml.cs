@@ -49,6 +49,11 @@ namespace NorraTo.Wpf
             OnLogout?.Invoke(oldlogin, oldpwd);
         }
 
+        private void Settings_Click(object sender, RoutedEventArgs e)
+        {
+            new SettingsWindow(_serviceProvider.GetRequiredService<SettingsVM>()).ShowDialog();
+        }
+
         private void ChangeUser_Click(object sender, RoutedEventArgs e)
         {
             Logout(null, null);
