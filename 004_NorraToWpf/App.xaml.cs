@@ -7,6 +7,7 @@ using System.Windows;
 using FluentValidation;
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using NorraTo.Application;
 using NorraTo.Application.Exceptions;
 using NorraTo.Application.Services.AbonentSignalMonitoring;
@@ -51,6 +52,9 @@ namespace NorraTo.Wpf
             services.AddTransient<LoginWindow>();
             services.AddTransient<MainWindow>();
             services.AddScoped<ViewModelFactory>();
+            // Окно оператора: панель контроля (фабрике групп нужен неуниверсальный ILogger)
+            services.AddTransient(sp => new OperatorMonitoringGroupVMFactory(sp.GetRequiredService<ILogger<OperatorMonitoringVM>>(), sp.GetRequiredService<IMediator>()));
+            services.AddTransient<OperatorMonitoringGroupsRebuilder>();
 
             _serviceProvider = services.BuildServiceProvider();
             _serviceProvider.ConfigureNorraToInfrastructure();
