@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace NorraTo.Wpf.ViewModels.DragDrop
+{
+    /// <summary>
+    /// Базовый класс образа переносимого элемента.
+    /// </summary>
+    public class DragDropPreviewBase : UserControl
+    {
+    }
+}
