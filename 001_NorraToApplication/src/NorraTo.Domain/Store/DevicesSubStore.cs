@@ -14,6 +14,8 @@ namespace NorraTo.Application.Store
             Added,
             Deleted,
             Sorted,
+            Changed = Sorted,
+            Removed = Deleted
         }
 
         public Device Device { get; }

@@ -4,6 +4,8 @@ namespace NorraTo.Domain.Models
     {
         Connection,
         Group,
-        Conference
+        Conference,
+        Direct = Connection,
+        Multiplication = Group
     }
 }

@@ -20,5 +20,10 @@ namespace NorraTo.Wpf.ViewModels
         {
             return ActivatorUtilities.CreateInstance<T>(_serviceProvider, parameters);
         }
+
+        public Admin.HeaderItem CreateHeaderItem(Domain.Models.Device device, Domain.Models.Abonent abonent)
+        {
+            return new Admin.HeaderItem(device, abonent);
+        }
     }
 }
