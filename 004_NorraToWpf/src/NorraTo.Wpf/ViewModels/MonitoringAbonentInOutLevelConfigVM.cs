@@ -5,7 +5,6 @@ using FluentValidation;
 using MediatR;
 using NorraTo.Application.Exceptions;
 using NorraTo.Application.UseCases.Abonents.Commands;
-using NorraTo.Domain.Events;
 using NorraTo.Domain.Models;
 using NorraTo.Wpf.Extensions;
 
