@@ -147,11 +147,19 @@ namespace NorraTo.Wpf
                 ShowError(ex.Message);
             }
 
-            // Здесь создаётся окно оператора: new OperatorWindow(store, operatorMatrixManager) с OnLogout -> Logout.
-            // OperatorWindow.xaml и OperatorMatrixManager появятся в задаче WPF об окне оператора, до неё
-            // OperatorWindow.xaml.cs исключён из сборки, и оператор возвращается к окну входа.
-            ShowError("Окно оператора в этой сборке недоступно.");
-            Logout(null, null, null);
+            if (store.Boards.Current == null)
+            {
+                ShowError("Для рабочего места не задана конфигурация поля оператора.");
+                Logout(null, null, null);
+                return;
+            }
+
+            var operatorMatrixManager = Resolve<ViewModelFactory>().CreateOperatorMatrixManager(store.Boards.Current);
+            var operatorWindow = new OperatorWindow(store, operatorMatrixManager);
+            operatorWindow.OnLogout += (oldLogin, oldPwd) => Logout(operatorWindow, oldLogin, oldPwd);
+            operatorWindow.Closed += Shell_Closed;
+            this.MainWindow = operatorWindow;
+            operatorWindow.Show();
         }
 
         private async void Logout(Window window, string oldLogin, string oldPwd)

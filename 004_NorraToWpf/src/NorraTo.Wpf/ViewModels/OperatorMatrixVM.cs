@@ -222,7 +222,7 @@ namespace NorraTo.Wpf.ViewModels
 
         public void Sort(GeometryBaseVM geometry, bool useItemCount)
         {
-            Groups = MatrixItemSorter.GetSortedGroupMatrix(Groups, Items.Count, geometry, OperatorMatrixModeValue.ConnectMode, RowCount, useItemCount);
+            Groups = MatrixItemSorter.GetSortedGroupMatrix<OperatorGroupVM, MatrixItemVM>(Groups, Items.Count, geometry, OperatorMatrixModeValue.ConnectMode, RowCount, useItemCount);
             RecreateGroupList?.Invoke();
         }
 

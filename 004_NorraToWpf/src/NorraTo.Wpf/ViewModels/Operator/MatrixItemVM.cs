@@ -288,10 +288,10 @@ namespace NorraTo.Wpf.ViewModels.Operator
             {
                 var c = sender.Communication;
                 this.CommunicationType = c.CommunicationType;
-                this.IsMain = c.CommunicationType == CommunicationType.Multiplication && c.MasterAbonent == sender;
+                this.IsMain = c.CommunicationType == Domain.Models.CommunicationType.Multiplication && c.MasterAbonent == sender;
                 this.IsBlocked = c.IsBlocked;
-                this.IsParticipantMasterConference = c.CommunicationType == CommunicationType.Multiplication;
-                this.IsParticipantConference = c.CommunicationType == CommunicationType.Conference;
+                this.IsParticipantMasterConference = c.CommunicationType == Domain.Models.CommunicationType.Multiplication;
+                this.IsParticipantConference = c.CommunicationType == Domain.Models.CommunicationType.Conference;
                 this.CanBeConnected = false;
             }
             else
@@ -662,10 +662,10 @@ namespace NorraTo.Wpf.ViewModels.Operator
                 var connectionType = "";
                 switch (AbonentPlaceHolder.Abonent.Communication.CommunicationType)
                 {
-                    case CommunicationType.Multiplication:
+                    case Domain.Models.CommunicationType.Multiplication:
                         connectionType = "ГРУППА: РАЗМНОЖЕНИЕ: " + connectedAbonents + ".";
                         break;
-                    case CommunicationType.Conference:
+                    case Domain.Models.CommunicationType.Conference:
                         connectionType = "ГРУППА: КОНФЕРЕНЦИЯ: " + connectedAbonents + ".";
                         break;
                     default:

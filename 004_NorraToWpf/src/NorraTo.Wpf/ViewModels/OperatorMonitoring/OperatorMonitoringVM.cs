@@ -83,14 +83,14 @@ namespace NorraTo.Wpf.ViewModels
                 await ExecuteCommand(() => AttachItemToAbonent(null));
             });
 
-            var controlBoard = operatorBoard?.ControlBoard;
-            ActualGeometry = controlBoard != null ? new MonitoringGeometryVM(controlBoard) : new MonitoringGeometryVM(4, 1, 4);
-            Title = controlBoard?.Title;
+            var controlBoard = operatorBoard.ControlBoard;
+            ActualGeometry = new MonitoringGeometryVM(controlBoard);
+            Title = controlBoard.Title;
 
             var items = new List<OperatorMonitoringItemVM>();
             for (int i = 0; i < ActualGeometry.CountItem; i++)
             {
-                var abonentId = controlBoard != null && i < controlBoard.VuAbonents.Count ? controlBoard.VuAbonents[i] : null;
+                var abonentId = i < controlBoard.VuAbonents.Count ? controlBoard.VuAbonents[i] : null;
                 var item = new OperatorMonitoringItemVM(_mediatr, _logger);
                 item.SetDomainObject(string.IsNullOrEmpty(abonentId) ? null : _store.Abonents.FirstOrDefault(a => a.Id == abonentId));
                 items.Add(item);

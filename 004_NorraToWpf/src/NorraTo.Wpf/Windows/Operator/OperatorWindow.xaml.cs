@@ -13,6 +13,7 @@ using NorraTo.Application.Exceptions;
 using NorraTo.Domain.Models;
 using FluentValidation;
 using System.Linq;
+using OperatorMonitoring = NorraTo.Wpf.ViewModels.Operator.OperatorMonitoring;
 
 namespace NorraTo.Wpf
 {
@@ -257,6 +258,14 @@ namespace NorraTo.Wpf
                 MatrixManager.CommandModel.ActivateMicrophoneCommand.Execute(null);
                 MatrixManager.PushToTalkSource = PushToTalkSourceValue.Key;
                 Window.GetWindow(this).KeyUp += new KeyEventHandler(HandleSpaceKeyPressUp);
+            }
+        }
+
+        private void Window_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Space && !e.IsRepeat && MatrixManager.PushToTalkSource == PushToTalkSourceValue.None)
+            {
+                PTTExecuted();
             }
         }
 

@@ -3,6 +3,7 @@ using NorraTo.Wpf.ViewModels;
 using NorraTo.Wpf.ViewModels.Operator;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace NorraTo.Wpf.Views.MatrixWidget
@@ -65,6 +66,10 @@ namespace NorraTo.Wpf.Views.MatrixWidget
         public bool NotSetCanvasLocation
         {
             get { return false; }
+        }
+
+        public void Canvas_MouseDown(object sender, MouseButtonEventArgs e)
+        {
         }
     }
 }

@@ -7,7 +7,6 @@ namespace NorraTo.Wpf.ViewModels.Operator.Base
     using System.Windows.Media;
     using Domain.Models;
     using Extensions;
-    using Model;
 
     public class GroupBaseVM<T> : ViewModelBase where T : MatrixItemBaseVM
     {

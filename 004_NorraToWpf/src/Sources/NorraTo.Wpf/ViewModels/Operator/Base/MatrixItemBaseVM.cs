@@ -6,7 +6,6 @@ namespace NorraTo.Wpf.ViewModels.Operator.Base
     using System.Windows.Media;
     using Domain.Models;
     using Extensions;
-    using Model;
 
     public class MatrixItemBaseVM : ViewModelBase
     {
