@@ -274,7 +274,23 @@ namespace NorraTo.Wpf.ViewModels
             if (await Save(false))
             {
                 ConfigMatrixModel.HasUnsavedChanges = false;
+                LeaveConfigMode();
+            }
+        }
+
+        /// <summary>
+        /// Окно, открытое только для конфигурации поля, закрывается; иначе - возврат в режим соединений
+        /// </summary>
+        private void LeaveConfigMode()
+        {
+            if (_openOnlyConfig)
+            {
                 CommandModel.ChangeMode();
+            }
+            else
+            {
+                MatrixMode = OperatorMatrixModeValue.ConnectMode;
+                SortMatrixByGeometryMatrix(false);
             }
         }
 
@@ -285,9 +301,9 @@ namespace NorraTo.Wpf.ViewModels
         {
             try
             {
-                ConfigCommandModel.IsSaving = true;
                 if (fromUIThread)
                 {
+                    ConfigCommandModel.IsSaving = true;
                     Mouse.OverrideCursor = Cursors.Wait;
                 }
 
@@ -351,9 +367,9 @@ namespace NorraTo.Wpf.ViewModels
             }
             finally
             {
-                ConfigCommandModel.IsSaving = false;
                 if (fromUIThread)
                 {
+                    ConfigCommandModel.IsSaving = false;
                     Mouse.OverrideCursor = null;
                 }
             }
@@ -388,15 +404,7 @@ namespace NorraTo.Wpf.ViewModels
 
             if (fromUIThread)
             {
-                if (_openOnlyConfig)
-                {
-                    CommandModel.ChangeMode();
-                }
-                else
-                {
-                    MatrixMode = OperatorMatrixModeValue.ConnectMode;
-                    SortMatrixByGeometryMatrix(false);
-                }
+                LeaveConfigMode();
             }
 
             return confirmed;

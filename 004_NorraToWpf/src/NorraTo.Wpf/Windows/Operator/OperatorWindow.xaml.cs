@@ -261,12 +261,19 @@ namespace NorraTo.Wpf
             }
         }
 
-        private void Window_KeyDown(object sender, KeyEventArgs e)
+        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Space && !e.IsRepeat && MatrixManager.PushToTalkSource == PushToTalkSourceValue.None)
+            if (e.Key != Key.Space)
+            {
+                return;
+            }
+
+            if (MatrixManager.PushToTalkSource == PushToTalkSourceValue.None)
             {
                 PTTExecuted();
             }
+
+            e.Handled = MatrixManager.PushToTalkSource == PushToTalkSourceValue.Key;
         }
 
         void HandleSpaceKeyPressUp(object sender, KeyEventArgs e)
