@@ -171,7 +171,7 @@ namespace NorraTo.Wpf.ViewModels
         public async Task ChangeGeometry(MonitoringGeometryVM geometry)
         {
             ActualGeometry = geometry;
-            await DataRebuilder.DataConsistentForGeometry(ActualGroups, ActualGeometry);
+            await ExecuteCommand(() => DataRebuilder.DataConsistentForGeometry(ActualGroups, ActualGeometry));
             ActualGroups = DataRebuilder.BuildConnectedGroups(ActualGroups, ActualGeometry);
             ReCalculate();
         }
