@@ -207,7 +207,11 @@ namespace NorraTo.Wpf.ViewModels
                 .Select(w => ControlFinder.FindVisualChild<FrameworkElement>(w, PanelName))
                 .FirstOrDefault(p => p != null);
 
-            if (panel == null || panel.ActualWidth == 0 || panel.ActualHeight == 0)
+            if (panel == null)
+                return;
+
+            panel.UpdateLayout();
+            if (panel.ActualWidth == 0 || panel.ActualHeight == 0)
                 return;
 
             var panelWidth = ActualGeometry.CountItem > ActualGeometry.CountColumn * ActualGeometry.CountRow
