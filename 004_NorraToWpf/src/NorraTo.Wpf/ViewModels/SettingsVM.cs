@@ -241,7 +241,7 @@ namespace NorraTo.Wpf.ViewModels
 
         private void EditBoard(OperatorBoard board)
         {
-            // Заглушка: OperatorWindow в режиме конфигурации поля открывает здесь задача о конфигурации поля.
+            new OperatorWindow(_store, _vmFactory.CreateOperatorMatrixManager(board, openOnlyConfig: true), openOnlyConfig: true).ShowDialog();
         }
 
         private async Task UpdateDeviceSoftware()

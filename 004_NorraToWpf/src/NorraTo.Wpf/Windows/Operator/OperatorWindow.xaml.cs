@@ -13,6 +13,7 @@ using NorraTo.Application.Exceptions;
 using NorraTo.Domain.Models;
 using FluentValidation;
 using System.Linq;
+using OperatorMonitoring = NorraTo.Wpf.ViewModels.Operator.OperatorMonitoring;
 
 namespace NorraTo.Wpf
 {
@@ -258,6 +259,21 @@ namespace NorraTo.Wpf
                 MatrixManager.PushToTalkSource = PushToTalkSourceValue.Key;
                 Window.GetWindow(this).KeyUp += new KeyEventHandler(HandleSpaceKeyPressUp);
             }
+        }
+
+        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key != Key.Space)
+            {
+                return;
+            }
+
+            if (MatrixManager.PushToTalkSource == PushToTalkSourceValue.None)
+            {
+                PTTExecuted();
+            }
+
+            e.Handled = MatrixManager.PushToTalkSource == PushToTalkSourceValue.Key;
         }
 
         void HandleSpaceKeyPressUp(object sender, KeyEventArgs e)
