@@ -7,6 +7,7 @@ using System.Windows;
 using FluentValidation;
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using NorraTo.Application;
 using NorraTo.Application.Exceptions;
 using NorraTo.Application.Services.AbonentSignalMonitoring;
@@ -51,6 +52,11 @@ namespace NorraTo.Wpf
             services.AddTransient<LoginWindow>();
             services.AddTransient<MainWindow>();
             services.AddScoped<ViewModelFactory>();
+            // Окно администратора: матрица и панель контроля (фабрике групп нужен неуниверсальный ILogger;
+            // AdminMonitoringVM создаёт ViewModelFactory.CreateAdminMonitoringVM - ему нужен обработчик выбора ячейки)
+            services.AddTransient<MatrixVM>();
+            services.AddTransient(sp => new AdminMonitoringGroupVMFactory(sp.GetRequiredService<ILoggerFactory>().CreateLogger<AdminMonitoringGroupVMFactory>(), sp.GetRequiredService<IMediator>()));
+            services.AddTransient<AdminMonitoringGroupsRebuilder>();
 
             _serviceProvider = services.BuildServiceProvider();
             _serviceProvider.ConfigureNorraToInfrastructure();

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using NorraTo.Application.Exceptions;
-using NorraTo.Application.Extensions;
 using NorraTo.Application.UseCases.Abonents.Commands;
 using NorraTo.Domain.Models;
 using NorraTo.Wpf.Extensions;

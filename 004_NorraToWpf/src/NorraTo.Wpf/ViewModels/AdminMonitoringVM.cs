@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using NorraTo.Application.UseCases.Abonents.Queries;
 using NorraTo.Domain.Models;
 using NorraTo.Wpf.Extensions;
 

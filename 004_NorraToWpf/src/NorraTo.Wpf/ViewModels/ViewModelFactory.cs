@@ -25,5 +25,10 @@ namespace NorraTo.Wpf.ViewModels
         {
             return new Admin.HeaderItem(device, abonent);
         }
+
+        public AdminMonitoringVM CreateAdminMonitoringVM(Action<bool> selectedChanged)
+        {
+            return Create<AdminMonitoringVM>(selectedChanged);
+        }
     }
 }

@@ -4,7 +4,6 @@ using NorraTo.Domain.Models;
 using NorraTo.Wpf.Extensions;
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.ServiceModel.Dispatcher;
 using System.Threading.Tasks;
 
 namespace NorraTo.Wpf.ViewModels
