@@ -12,14 +12,13 @@ namespace NorraTo.Wpf
     /// </summary>
     public partial class MainWindow : Window, IMainWindow
     {
+        private readonly MatrixVM _matrixVM;
+        private readonly AdminMonitoringVM _monitoringVM;
+        private bool _monitoringClosed;
         private readonly DomainStore _store;
         private readonly IServiceProvider _serviceProvider;
 
         public event Action<string, string> OnLogout;
-
-        private readonly MatrixVM _matrixVM;
-        private readonly AdminMonitoringVM _monitoringVM;
-        private bool _monitoringClosed;
 
         public MainWindow(DomainStore store, IServiceProvider serviceProvider)
         {
