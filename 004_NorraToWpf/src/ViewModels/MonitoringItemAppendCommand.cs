@@ -15,8 +15,7 @@ namespace NorraTo.Wpf.ViewModels
         {
             if (item.GetType() != typeof(AdminDeviceMonitoringItemVM))
             {
-                AdminDeviceMonitoringItemVM deviceItem = new AdminDeviceMonitoringItemVM(null);
-                group.Items[group.Items.IndexOf(item)] = deviceItem;
+                AdminDeviceMonitoringItemVM deviceItem = group.ChangeItemToDeviceItem(item);
                 item = deviceItem;
             }
 

@@ -1,5 +1,5 @@
 using System;
-using System.ComponentModel.DataAnnotations;
+using FluentValidation;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;

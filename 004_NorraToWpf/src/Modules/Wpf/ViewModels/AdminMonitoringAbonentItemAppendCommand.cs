@@ -18,8 +18,7 @@ namespace NorraTo.Wpf.ViewModels
             group.SetGroup(domainObject?.Group);
             if (item.GetType() != typeof(AdminAbonentMonitoringItemVM))
             {
-                var itemVM = new AdminAbonentMonitoringItemVM(null, null);
-                group.Items[group.Items.IndexOf(item)] = itemVM;
+                var itemVM = group.ChangeItemToAbonentItem(item);
                 item = itemVM;
             }
             group.AppendAbonentToItem((AdminAbonentMonitoringItemVM)item, domainObject);
