@@ -59,6 +59,11 @@ namespace NorraTo.Wpf
             // Окно оператора: панель контроля (фабрике групп нужен неуниверсальный ILogger)
             services.AddTransient(sp => new OperatorMonitoringGroupVMFactory(sp.GetRequiredService<ILogger<OperatorMonitoringVM>>(), sp.GetRequiredService<IMediator>()));
             services.AddTransient<OperatorMonitoringGroupsRebuilder>();
+            // Окно администратора: матрица и панель контроля (фабрике групп нужен неуниверсальный ILogger;
+            // AdminMonitoringVM создаёт ViewModelFactory.CreateAdminMonitoringVM - ему нужен обработчик выбора ячейки)
+            services.AddTransient<MatrixVM>();
+            services.AddTransient(sp => new AdminMonitoringGroupVMFactory(sp.GetRequiredService<ILoggerFactory>().CreateLogger<AdminMonitoringGroupVMFactory>(), sp.GetRequiredService<IMediator>()));
+            services.AddTransient<AdminMonitoringGroupsRebuilder>();
 
             _serviceProvider = services.BuildServiceProvider();
             _serviceProvider.ConfigureNorraToInfrastructure();

@@ -1,12 +1,11 @@
 using System;
-using System.ComponentModel.DataAnnotations;
+using FluentValidation;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using NorraTo.Application.Exceptions;
-using NorraTo.Application.Extensions;
 using NorraTo.Application.UseCases.Abonents.Commands;
 using NorraTo.Domain.Models;
 using NorraTo.Wpf.Extensions;

@@ -109,5 +109,10 @@ namespace NorraTo.Wpf.ViewModels
         {
             return Create<EmergencyCallVM>();
         }
+
+        public AdminMonitoringVM CreateAdminMonitoringVM(Action<bool> selectedChanged)
+        {
+            return Create<AdminMonitoringVM>(selectedChanged);
+        }
     }
 }

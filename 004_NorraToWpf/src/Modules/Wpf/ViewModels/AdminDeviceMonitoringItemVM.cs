@@ -3,8 +3,7 @@ using NorraTo.Application.Exceptions;
 using NorraTo.Domain.Models;
 using NorraTo.Wpf.Extensions;
 using System;
-using System.ComponentModel.DataAnnotations;
-using System.ServiceModel.Dispatcher;
+using FluentValidation;
 using System.Threading.Tasks;
 
 namespace NorraTo.Wpf.ViewModels
