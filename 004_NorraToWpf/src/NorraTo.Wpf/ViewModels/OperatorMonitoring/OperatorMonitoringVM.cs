@@ -203,7 +203,7 @@ namespace NorraTo.Wpf.ViewModels
         /// </summary>
         public void ReCalculate()
         {
-            var panel = System.Windows.Application.Current.Windows.OfType<Window>()
+            var panel = System.Windows.Application.Current.Windows.OfType<OperatorWindow>()
                 .Select(w => ControlFinder.FindVisualChild<FrameworkElement>(w, PanelName))
                 .FirstOrDefault(p => p != null);
 
