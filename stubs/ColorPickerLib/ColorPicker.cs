@@ -60,6 +60,7 @@ namespace ColorPickerLib.Controls
             });
 
             var chrome = new FrameworkElementFactory(typeof(ToggleButton), "ToggleButtonChrome");
+            chrome.SetValue(FrameworkElement.NameProperty, "ToggleButtonChrome");
             chrome.SetBinding(ToggleButton.IsCheckedProperty, new Binding(nameof(ToggleButton.IsChecked))
             {
                 RelativeSource = RelativeSource.TemplatedParent,
@@ -70,6 +71,7 @@ namespace ColorPickerLib.Controls
             var toggleTemplate = new ControlTemplate(typeof(ToggleButton)) { VisualTree = chrome };
 
             var toggle = new FrameworkElementFactory(typeof(ToggleButton), "PART_ColorPickerToggleButton");
+            toggle.SetValue(FrameworkElement.NameProperty, "PART_ColorPickerToggleButton");
             toggle.SetValue(Control.TemplateProperty, toggleTemplate);
             toggle.SetBinding(ToggleButton.IsCheckedProperty, new Binding(nameof(IsOpen))
             {

@@ -13,7 +13,7 @@ namespace NorraTo.Domain.Models.Redundancy
         {
             var sb = new StringBuilder();
 
-            sb.AppendLine($"Title: {Title}")
+            sb.Append($"Title: {Title}")
                 .AppendLine($"Status: {Status}")
                 .AppendLine($"Detail: {Detail}");
 

@@ -56,6 +56,10 @@ namespace NorraTo.Wpf.Extensions
             {
                 _errorHandler(e);
             }
+            finally
+            {
+                RaiseCanExecuteChanged();
+            }
         }
     }
 }

@@ -52,7 +52,7 @@ namespace NorraTo.Wpf.ViewModels
             {
                 var items = actualGroups.SelectMany(gr => gr.Items).OfType<AdminAbonentMonitoringItemVM>().ToList();
                 var abonentToReset = (item as AdminAbonentMonitoringItemVM).DomainObject;
-                await new MonitoringResetModesAbonent<AdminAbonentMonitoringItemVM>(Mediatr).Execute(abonentToReset, items);
+                await new MonitoringResetModesAbonent<AdminAbonentMonitoringItemVM>(Mediatr).Execute(abonentToReset, items, isBeforeDelete: true);
             }
 
             new AdminMonitoringAbonentItemAppendCommand(actualGroups, item, abonent, geometryVM, AdminMonitoringGroupVMFactory).Execute();

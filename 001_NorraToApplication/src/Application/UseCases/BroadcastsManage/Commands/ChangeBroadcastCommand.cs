@@ -19,21 +19,21 @@ namespace NorraTo.Application.UseCases.Users.Commands
             _domainStore = domainStore;
             
             RuleFor(x => x.Id)
-                .Cascade(CascadeMode.Stop)
+                .Cascade(CascadeMode.StopOnFirstFailure)
                 .NotEmpty()
                 .WithMessage("Не указан идентификатор пользователя")
                 .Must(x => _domainStore.Users.Any(u => u.Id == x))
                 .WithMessage("Пользователь с таким идентификатором не существует");
             
             RuleFor(x => x.Login)
-                .Cascade(CascadeMode.Stop)
+                .Cascade(CascadeMode.StopOnFirstFailure)
                 .NotEmpty()
                 .WithMessage("Не указан логин пользователя")
                 .Must((x, login) => !_domainStore.Users.Any(u => u.Login == x.Login && u.Id != x.Id))
                 .WithMessage("Пользователь с таким логином уже существует");
             
             RuleFor(x => x.Role)
-                .Cascade(CascadeMode.Stop)
+                .Cascade(CascadeMode.StopOnFirstFailure)
                 .NotNull()
                 .WithMessage("Не выбрана роль пользователя");
 

@@ -74,7 +74,7 @@ namespace NorraTo.Application.UseCases.Devices.Commands
         public DeleteDeviceCommandValidator(DomainStore domainStore)
         {
             _domainStore = domainStore;
-            RuleFor(x => x.Id).Cascade(CascadeMode.Stop).NotEmpty().WithMessage("Не указан идентификатор устройства")
+            RuleFor(x => x.Id).Cascade(CascadeMode.StopOnFirstFailure).NotEmpty().WithMessage("Не указан идентификатор устройства")
                               .Must(x => _domainStore.Devices.GetFullList().Any(d => d.Id == x))
                               .WithMessage("Устройство с указанным идентификатором не существует")
                               .Must(x => _domainStore.Devices.GetById(x, false).Enabled == false)

@@ -61,7 +61,7 @@ namespace NorraTo.Application.UseCases.Intercom.Commands
         {
             _store = store;
 
-            RuleFor(x => x.Id).Cascade(CascadeMode.Stop).NotEmpty()
+            RuleFor(x => x.Id).Cascade(CascadeMode.StopOnFirstFailure).NotEmpty()
                               .WithMessage("Не указан идентификатор абонента для технического соединения")
                               .Must(x => _store.IntercomAbonents.Any(a => a.Id == x))
                               .WithMessage("Абонент для технического соединения с заданным идентификатором не найден")
