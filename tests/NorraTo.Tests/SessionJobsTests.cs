@@ -1,9 +1,16 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using NorraTo.Application.Exceptions;
+using NorraTo.Application.Services;
+using NorraTo.Application.Services.SynapseService;
 using NorraTo.Application.Store;
 using NorraTo.Application.UseCases.Authorization.Commands;
 using NorraTo.Application.UseCases.Communications.Commands;
@@ -77,6 +84,37 @@ namespace NorraTo.Tests
 
             await StandIn.Eventually(() => admin.Abonents.GetById("abn-2-1").Communication?.Id == id);
             Assert.Equal("oper", admin.Abonents.GetById("abn-1-1").Communication.UserCreated);
+        }
+
+        [Fact]
+        public async Task Store_returns_to_worked_when_the_notify_poll_recovers_from_a_temporary_error()
+        {
+            using var standIn = new StandIn();
+            var program = await standIn.LogIn();
+            var store = program.GetRequiredService<DomainStore>();
+            await program.GetRequiredService<SynapseServiceNotifyChecker>().StopWithWait(null);
+            var service = DispatchProxy.Create<ISynapseService, FirstPollFails>();
+            ((FirstPollFails)(object)service).Target = program.GetRequiredService<ISynapseService>();
+            using var checker = new SynapseServiceNotifyChecker(program.GetRequiredService<ILogger<SynapseServiceNotifyChecker>>(), service, store);
+
+            checker.Start();
+            await StandIn.Eventually(() => store.State.GetState() == StoreState.StateEnum.TempError);
+            await Task.Delay(5000); // the checker waits this long after a temporary error before it polls again
+            await StandIn.Eventually(() => store.State.ErrorMessage == null);
+
+            Assert.Equal(StoreState.StateEnum.Worked, store.State.GetState());
+        }
+
+        /// <summary>The program's Synapse service whose first notify poll times out.</summary>
+        public class FirstPollFails : DispatchProxy
+        {
+            public ISynapseService Target;
+            private int _polls;
+
+            protected override object Invoke(MethodInfo method, object[] args) =>
+                method.Name == nameof(ISynapseService.GetNotifications) && Interlocked.Increment(ref _polls) == 1
+                    ? Task.FromException<List<NotifyBase>>(new TimeoutException())
+                    : method.Invoke(Target, args);
         }
     }
 }

@@ -187,6 +187,7 @@ namespace NorraTo.Application.Store
                     return;
                 case StateEnum.TempError:
                     ErrorMessage = null;
+                    _state = StateEnum.Worked;
 
                     Changed.Raise(EventArgs.Empty);
                     break;
