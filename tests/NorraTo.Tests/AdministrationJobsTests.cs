@@ -222,5 +222,16 @@ namespace NorraTo.Tests
             Assert.Equal("Ошибка создания пользователя", e.Message);
             Assert.Equal(422, Assert.IsType<SynapseCallErrorException>(e.InnerException).HttpStatusCode);
         }
+
+        [Fact]
+        public void Update_board_commands_compare_when_a_list_is_not_set_on_either_side()
+        {
+            UpdateBoardCommand Vu() => new UpdateBoardCommand { Id = "layout-1", ControlBoardVuAbonents = new List<string> { "abn-1-1" } };
+            UpdateBoardCommand Slots() => new UpdateBoardCommand { Id = "layout-1", SwitchBoardAbonentPlaceHolders = new List<AbonentPlaceHolder> { new AbonentPlaceHolder() } };
+
+            Assert.True(Vu().Equals(Vu()));
+            Assert.True(Slots().Equals(Slots()));
+            Assert.False(Vu().Equals(Slots()));
+        }
     }
 }

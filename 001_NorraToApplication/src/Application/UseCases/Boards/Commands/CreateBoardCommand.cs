@@ -38,7 +38,8 @@ namespace NorraTo.Application.UseCases.Boards.Commands
                 ControlBoardRowsCount,
                 ControlBoardColumnsCount,
                 ControlBoardTotalElementsCount,
-                ControlBoardVuAbonents = normalizedButtons,
+                SwitchBoardAbonents = normalizedButtons,
+                ControlBoardVuAbonents,
                 ControlBoardMode,
                 ControlBoardTitle,
                 EnableControlBoard,
@@ -59,7 +60,7 @@ namespace NorraTo.Application.UseCases.Boards.Commands
                    ControlBoardColumnsCount == command.ControlBoardColumnsCount &&
                    ControlBoardTotalElementsCount == command.ControlBoardTotalElementsCount &&
                    AreButtonsEqualTo(command.SwitchBoardAbonentPlaceHolders) &&
-                   ControlBoardVuAbonents.SequenceEqual(command.ControlBoardVuAbonents) &&
+                   (ControlBoardVuAbonents ?? new List<string>()).SequenceEqual(command.ControlBoardVuAbonents ?? new List<string>()) &&
                    ControlBoardMode == command.ControlBoardMode &&
                    ControlBoardTitle == command.ControlBoardTitle &&
                    EnableControlBoard == command.EnableControlBoard &&
@@ -69,8 +70,8 @@ namespace NorraTo.Application.UseCases.Boards.Commands
 
         private bool AreButtonsEqualTo(List<AbonentPlaceHolder> buttons)
         {
-            var abonentsOnPlaceholders = SwitchBoardAbonentPlaceHolders.Select(p => p.Abonent);
-            var buttonAbonents = buttons.Select(p => p.Abonent);
+            var abonentsOnPlaceholders = (SwitchBoardAbonentPlaceHolders ?? new List<AbonentPlaceHolder>()).Select(p => p.Abonent);
+            var buttonAbonents = (buttons ?? new List<AbonentPlaceHolder>()).Select(p => p.Abonent);
 
             return abonentsOnPlaceholders.SequenceEqual(buttonAbonents);
         }
@@ -81,13 +82,15 @@ namespace NorraTo.Application.UseCases.Boards.Commands
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Title);
             hashCode = hashCode * -1521134295 + SwitchBoardRowsCount.GetHashCode();
             hashCode = hashCode * -1521134295 + SwitchBoardColumnsCount.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<AbonentPlaceHolder>>.Default.GetHashCode(SwitchBoardAbonentPlaceHolders);
+            foreach (var placeHolder in SwitchBoardAbonentPlaceHolders ?? new List<AbonentPlaceHolder>())
+                hashCode = hashCode * -1521134295 + EqualityComparer<Abonent>.Default.GetHashCode(placeHolder.Abonent);
             hashCode = hashCode * -1521134295 + ControlBoardRowsCount.GetHashCode();
             hashCode = hashCode * -1521134295 + ControlBoardColumnsCount.GetHashCode();
             hashCode = hashCode * -1521134295 + ControlBoardTotalElementsCount.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<string>>.Default.GetHashCode(ControlBoardVuAbonents);
+            foreach (var vuAbonent in ControlBoardVuAbonents ?? new List<string>())
+                hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(vuAbonent);
             hashCode = hashCode * -1521134295 + ControlBoardMode.GetHashCode();
-            hashCode = hashCode * -1521134295 + ControlBoardTitle.GetHashCode();
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ControlBoardTitle);
             hashCode = hashCode * -1521134295 + EnableControlBoard.GetHashCode();
             hashCode = hashCode * -1521134295 + EnableSwitchBoard.GetHashCode();
             hashCode = hashCode * -1521134295 + CanControlBoardEdit.GetHashCode();

@@ -64,7 +64,7 @@ namespace NorraTo.Application.UseCases.Boards.Commands
                    ControlBoardColumnsCount == command.ControlBoardColumnsCount &&
                    ControlBoardTotalElementsCount == command.ControlBoardTotalElementsCount &&
                    AreButtonsEqualTo(command.SwitchBoardAbonentPlaceHolders) &&
-                   ControlBoardVuAbonents.SequenceEqual(command.ControlBoardVuAbonents) &&
+                   (ControlBoardVuAbonents ?? new List<string>()).SequenceEqual(command.ControlBoardVuAbonents ?? new List<string>()) &&
                    EnableControlBoard == command.EnableControlBoard &&
                    EnableSwitchBoard == command.EnableSwitchBoard &&
                    ControlBoardTitle == command.ControlBoardTitle &&
@@ -79,11 +79,13 @@ namespace NorraTo.Application.UseCases.Boards.Commands
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Title);
             hashCode = hashCode * -1521134295 + SwitchBoardRowsCount.GetHashCode();
             hashCode = hashCode * -1521134295 + SwitchBoardColumnsCount.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<AbonentPlaceHolder>>.Default.GetHashCode(SwitchBoardAbonentPlaceHolders);
+            foreach (var placeHolder in SwitchBoardAbonentPlaceHolders ?? new List<AbonentPlaceHolder>())
+                hashCode = hashCode * -1521134295 + EqualityComparer<Abonent>.Default.GetHashCode(placeHolder.Abonent);
             hashCode = hashCode * -1521134295 + ControlBoardRowsCount.GetHashCode();
             hashCode = hashCode * -1521134295 + ControlBoardColumnsCount.GetHashCode();
             hashCode = hashCode * -1521134295 + ControlBoardTotalElementsCount.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<string>>.Default.GetHashCode(ControlBoardVuAbonents);
+            foreach (var vuAbonent in ControlBoardVuAbonents ?? new List<string>())
+                hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(vuAbonent);
             hashCode = hashCode * -1521134295 + EnableControlBoard.GetHashCode();
             hashCode = hashCode * -1521134295 + EnableSwitchBoard.GetHashCode();
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ControlBoardTitle);
@@ -94,8 +96,8 @@ namespace NorraTo.Application.UseCases.Boards.Commands
 
         private bool AreButtonsEqualTo(List<AbonentPlaceHolder> buttons)
         {
-            var ab1 = SwitchBoardAbonentPlaceHolders.Select(p => p.Abonent);
-            var ab2 = buttons.Select(p => p.Abonent);
+            var ab1 = (SwitchBoardAbonentPlaceHolders ?? new List<AbonentPlaceHolder>()).Select(p => p.Abonent);
+            var ab2 = (buttons ?? new List<AbonentPlaceHolder>()).Select(p => p.Abonent);
             return ab1.SequenceEqual(ab2);
         }
     }
