@@ -45,7 +45,7 @@ namespace NorraTo.Application.Services
             _cts = new CancellationTokenSource();
             //тут нельзя делать await - иначе метод не отдаст управление
             _checkTask = CheckNotifyLooper(_cts.Token)
-                .ContinueWith(ClearCheckTask, TaskContinuationOptions.OnlyOnCanceled);
+                .ContinueWith(ClearCheckTask);
         }
 
         public void Stop()
@@ -58,7 +58,7 @@ namespace NorraTo.Application.Services
         {
             Stop();
 
-            CancellationTokenSource cts = timeOut != null
+            using CancellationTokenSource cts = timeOut != null
                 ? new CancellationTokenSource(timeOut.Value)
                 : new CancellationTokenSource();
 
@@ -111,6 +111,8 @@ namespace NorraTo.Application.Services
                     }
                     catch (NotifyCheckerTemporaryProblemException e)
                     {
+                        if (cancellationToken.IsCancellationRequested)
+                            continue;//запрос прерван остановкой - это не проблема сервиса
                         _logger.LogError(e, $"Временная проблема при обработке нотификаций. Продолжаем попытки");
                         _domainStore.State.SetTempError();
                         await Task.Delay(INTERVAL_NOTIFY_LOOP_ON_TEMP_PROBLEM);

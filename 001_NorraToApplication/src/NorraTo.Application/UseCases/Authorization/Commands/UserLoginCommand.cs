@@ -111,6 +111,7 @@ namespace NorraTo.Application.UseCases.Authorization.Commands
             }
             catch
             {
+                await _synapseServiceNotifyChecker.StopWithWait(null);
                 _domainStore.Clear();
                 throw;
             }
