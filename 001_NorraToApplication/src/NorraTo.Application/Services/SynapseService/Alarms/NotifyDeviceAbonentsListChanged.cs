@@ -11,6 +11,7 @@ namespace NorraTo.Application.Services.SynapseService
 	/// </summary>
 	public class NotifyDeviceAbonentsListChanged : NotifyBase
 	{
+		[JsonProperty]
 		private List<NotifyAbonentChanged> _abonentsListChangeNotify;
 
         public NotifyDeviceAbonentsListChanged(List<NotifyAbonentChanged> abonentsListChangeNotify)

@@ -11,6 +11,7 @@ namespace NorraTo.Application.Services.SynapseService
 	/// </summary>
 	public class NotifyDeviceListChanged : NotifyBase
 	{
+		[JsonProperty]
 		private List<NotifyDeviceChanged> _deviceListChangeNotify;
 
 		public NotifyDeviceListChanged(List<NotifyDeviceChanged> deviceListChangeNotify)

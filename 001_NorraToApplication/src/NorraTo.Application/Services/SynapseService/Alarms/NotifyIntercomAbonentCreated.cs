@@ -8,6 +8,7 @@ namespace NorraTo.Application.Services.SynapseService
 {
 	public class NotifyIntercomAbonentCreated : NotifyBase
 	{
+		[JsonProperty]
 		private IntercomAbonent _intercomAbonent;
 
 		public NotifyIntercomAbonentCreated(IntercomAbonent intercomAbonent)
