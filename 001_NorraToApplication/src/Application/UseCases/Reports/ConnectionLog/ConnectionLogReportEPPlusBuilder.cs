@@ -8,7 +8,7 @@ namespace NorraTo.Application.UseCases.Reports.ConnectionLog
     {
         public byte[] Build(ConnectionLogReportCommand report_cmd)
         {
-            var workbook = new ExcelPackage();
+            using var workbook = new ExcelPackage();
 
             CreateConnectionLogSheet(workbook, report_cmd.ConnectionLogItems);
             CreateConnectionLogStatSheet(workbook, report_cmd.ConnectionLogStatItems);

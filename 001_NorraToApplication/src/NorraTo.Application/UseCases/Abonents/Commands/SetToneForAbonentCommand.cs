@@ -134,7 +134,7 @@ namespace NorraTo.Application.UseCases.Abonents.Commands
                 .WithMessage("Не указан идентификатор абонента");
 
             RuleFor(x => x)
-                .Must(x => _domainStore.Abonents.Any(o => o.Id == x.AbonentId && !o.HasTone2))
+                .Must(x => _domainStore.Abonents.All(o => o.Id != x.AbonentId || !o.HasTone2))
                 .When(x => x.Enable)
                 .OverridePropertyName(x => x.Enable)
                 .WithMessage("У абонента уже включен тон 2");

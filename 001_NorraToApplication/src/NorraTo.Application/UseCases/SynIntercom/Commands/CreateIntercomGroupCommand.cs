@@ -50,9 +50,9 @@ namespace NorraTo.Application.UseCases.SynIntercom.Commands
                 int hash = 53223912; // Suitably large magic number
                 hash = hash * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Name);
                 hash = hash * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Description);
-                foreach (var abonent in Abonents)
+                foreach (var abonent in Abonents.Distinct())
                 {
-                    hash = hash * -1521134295 + abonent.AbonentId.GetHashCode();
+                    hash += abonent.AbonentId.GetHashCode(); // Equals ignores the order of the abonents
                 }
                 return hash;
             }

@@ -15,17 +15,23 @@ namespace NorraTo.Application.Services.AbonentSignalMonitoring
 
 		private DeviceSignalsDictionary _deviceSignalsBatch
 			= new DeviceSignalsDictionary();
+		private readonly object _batchLock = new object();
 
 		public void AddDeviceSignalLevels( DeviceSignalData data )
 		{
-			_deviceSignalsBatch.AddOrUpdate( data.DeviceId, data, ( key, oldValue ) => data );
+			lock ( _batchLock )
+				_deviceSignalsBatch.AddOrUpdate( data.DeviceId, data, ( key, oldValue ) => data );
 		}
 
 		public void Update( double fadeValue )
 		{
-			var currentBatch = _deviceSignalsBatch;
-			//Сразу заменяем словарь, чтобы вновь поступающие данные не мешали обработке
-			_deviceSignalsBatch = new DeviceSignalsDictionary();
+			DeviceSignalsDictionary currentBatch;
+			lock ( _batchLock )
+			{
+				currentBatch = _deviceSignalsBatch;
+				//Сразу заменяем словарь, чтобы вновь поступающие данные не мешали обработке
+				_deviceSignalsBatch = new DeviceSignalsDictionary();
+			}
 
 			if ( currentBatch.TryGetValue( _store.ActiveUserParams.SessionId, out var operatorData ) )
 			{
