@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using FluentValidation;
 using MediatR;
@@ -69,6 +71,33 @@ namespace NorraTo.Tests
             await AllRefused(program.GetRequiredService<IMediator>(),
                 (new ChangeAbonentOrderNumberCommand { Id = "abn-1-1", OrderNumber = -1 }, "Порядковый номер абонента не может быть отрицательным"),
                 (new ChangeDeviceOrderNumberCommand { Id = "dev-1", OrderNumber = -1 }, "Порядковый номер устройства не может быть отрицательным"));
+        }
+
+        private static Device NewDevice(string title) => new Device("dev-1", title, null, true, DeviceState.Connected, 1, "10.0.0.1", null);
+
+        private static Abonent NewAbonent(Device device, string title, params string[] intercomIds) =>
+            new Abonent("abn-1-1", device, null, title, null, AbonentMode.Dialog, 1, 1, null, false, false, true,
+                intercomAbonents: intercomIds.Select(x => new SynIntercomAbonent(x, SynIntercomAbonentTypes.Abonent)));
+
+        [Fact]
+        public void Equal_devices_abonents_and_intercom_groups_hash_alike()
+        {
+            var device = NewDevice(null);
+            device.AddAbonent(NewAbonent(device, null));
+            var members = new List<SynIntercomGroupAbonent> { new("abn-1-1", SynIntercomAbonentTypes.Abonent), new("abn-1-2", SynIntercomAbonentTypes.Abonent) };
+            var pairs = new (object, object)[]
+            {
+                (device, device.Clone()),
+                (NewDevice(null), NewDevice("")),
+                (NewAbonent(NewDevice("Пульт"), null, "a", "b"), NewAbonent(NewDevice("Пульт 2"), "", "b", "a")),
+                (new SynIntercomGroup("grp-1", "Группа", null, members),
+                    new SynIntercomGroup("grp-1", "Группа", null, members.Select(x => new SynIntercomGroupAbonent(x.AbonentId, x.Type)).Reverse().ToList())),
+            };
+            foreach (var (a, b) in pairs)
+            {
+                Assert.Equal(a, b);
+                Assert.Equal(a.GetHashCode(), b.GetHashCode());
+            }
         }
     }
 }

@@ -323,22 +323,22 @@ namespace NorraTo.Domain.Models
         {
             var hashCode = 333729011;
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Id);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Title);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Comment);
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Title ?? "");
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Comment ?? "");
             hashCode = hashCode * -1521134295 + Enabled.GetHashCode();
             hashCode = hashCode * -1521134295 + State.GetHashCode();
             hashCode = hashCode * -1521134295 + OrderNumber.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(IpAddr);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(IpAddr2);
-            hashCode = hashCode * -1521134295 + EqualityComparer<ConcurrentDictionary<string, Abonent>>.Default.GetHashCode(_abonents);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(SoftwareVersion);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(HardwareFirmware);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(FrontPanelFirmware);
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(IpAddr ?? "");
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(IpAddr2 ?? "");
+            hashCode = hashCode * -1521134295 + _abonents.Count;
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(SoftwareVersion ?? "");
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(HardwareFirmware ?? "");
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(FrontPanelFirmware ?? "");
             hashCode = hashCode * -1521134295 + ConnectionStateA1.GetHashCode();
             hashCode = hashCode * -1521134295 + ConnectionStateA2.GetHashCode();
             hashCode = hashCode * -1521134295 + ConnectionStateB1.GetHashCode();
             hashCode = hashCode * -1521134295 + ConnectionStateB2.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ErrorMsg);
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ErrorMsg ?? "");
             hashCode = hashCode * -1521134295 + Type.GetHashCode();
             return hashCode;
         }

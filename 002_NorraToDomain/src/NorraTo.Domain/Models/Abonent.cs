@@ -246,14 +246,14 @@ namespace NorraTo.Domain.Models
 		{
 			var hashCode = 1393690965;
 			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.Id);
-			hashCode = hashCode * -1521134295 + EqualityComparer<Device>.Default.GetHashCode(this.Device);
-			hashCode = hashCode * -1521134295 + EqualityComparer<Group>.Default.GetHashCode(this.Group);
-			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.Title);
-			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.Alias);
+			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.Device.Id);
+			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.Group?.Id);
+			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.Title ?? "");
+			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.Alias ?? "");
 			hashCode = hashCode * -1521134295 + this.Mode.GetHashCode();
 			hashCode = hashCode * -1521134295 + this.Port.GetHashCode();
 			hashCode = hashCode * -1521134295 + this.OrderNumber.GetHashCode();
-			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.Comment);
+			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.Comment ?? "");
 			hashCode = hashCode * -1521134295 + this.ShowGroup.GetHashCode();
 			hashCode = hashCode * -1521134295 + this.ShowAlias.GetHashCode();
 			hashCode = hashCode * -1521134295 + this.Available.GetHashCode();
@@ -261,8 +261,7 @@ namespace NorraTo.Domain.Models
 			hashCode = hashCode * -1521134295 + this.OperatorMode.GetHashCode();
 			hashCode = hashCode * -1521134295 + this.IsLoggingEnabled.GetHashCode();
 			hashCode = hashCode * -1521134295 + EqualityComparer<Communication>.Default.GetHashCode(this.Communication);
-			foreach (var abonent in this.SynIntercomAbonents)
-				hashCode = hashCode * -1521134295 + abonent.Id.GetHashCode();
+			hashCode = hashCode * -1521134295 + this.SynIntercomAbonents.Count;
 			return hashCode;
 		}
 	}

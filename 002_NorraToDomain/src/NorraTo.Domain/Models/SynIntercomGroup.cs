@@ -60,7 +60,7 @@ namespace NorraTo.Domain.Models
                 && Name == user.Name
                 && Description == user.Description
                 && Abonents.Count == user.Abonents.Count
-                && Abonents.TrueForAll(x => user.Abonents.Exists(y => x == y));
+                && Abonents.TrueForAll(x => user.Abonents.Exists(y => x.AbonentId == y.AbonentId && x.Type == y.Type));
         }
 
         public override int GetHashCode()
@@ -69,11 +69,7 @@ namespace NorraTo.Domain.Models
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Id);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Name);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Description);
-
-            foreach (var item in Abonents)
-            {
-                hashCode = hashCode * -1521134295 + item.AbonentId.GetHashCode();
-            }
+            hashCode = hashCode * -1521134295 + Abonents.Count;
 
             return hashCode;
         }
