@@ -99,5 +99,13 @@ namespace NorraTo.Tests
                 Assert.Equal(a.GetHashCode(), b.GetHashCode());
             }
         }
+
+        [Fact]
+        public void Clone_keeps_the_operator_mode()
+        {
+            var abonent = NewAbonent(NewDevice(null), null);
+            abonent.SetOperatorMode(OperatorToAbonentMode.Listen);
+            Assert.Equal(abonent, abonent.Clone());
+        }
     }
 }

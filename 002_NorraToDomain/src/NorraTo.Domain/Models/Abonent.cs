@@ -81,6 +81,7 @@ namespace NorraTo.Domain.Models
 				logging: this.IsLoggingEnabled, intercomAbonents: this.SynIntercomAbonents);
 			abonent.AddTestMode(this.TestMode);
 			abonent.SetGain(this.InGain, this.OutGain);
+			abonent.SetOperatorMode(this.OperatorMode);
 			return abonent;
 		}
 
