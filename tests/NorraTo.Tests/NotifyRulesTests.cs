@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -9,6 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 using NorraTo.Application.Exceptions;
 using NorraTo.Application.Store;
 using NorraTo.Application.UseCases.SystemCommands.Commands;
+using NorraTo.Domain.Models;
 using Xunit;
 
 namespace NorraTo.Tests
@@ -39,6 +41,20 @@ namespace NorraTo.Tests
             await StandIn.Eventually(() => store.State.GetState() == StoreState.StateEnum.FatalError);
             Assert.Equal(new[] { "Simple" }, store.Boards.Select(b => b.Title));
             await Assert.ThrowsAsync<BusinessLogicException>(() => program.GetRequiredService<IMediator>().Send(new ShutdownProxyCommand()));
+        }
+
+        [Fact]
+        public void Accumulated_value_type_event_comes_out_once_with_its_value()
+        {
+            var raised = new List<int>();
+            var handler = new EventHandlerWithAccumulation<object, int>(null);
+            handler.Event += (s, e) => raised.Add(e);
+            using (handler.StartAccamulate())
+            {
+                handler.Raise(5);
+                handler.Raise(5);
+            }
+            Assert.Equal(new[] { 5 }, raised);
         }
 
         private static StringContent Json(JsonNode body) => new StringContent(body.ToJsonString(), Encoding.UTF8, "application/json");

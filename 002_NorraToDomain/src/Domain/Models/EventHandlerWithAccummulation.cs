@@ -28,7 +28,7 @@ namespace NorraTo.Domain.Models
             if (_startAccamulate == 1)
             {
                 _riseCountCalled++;
-                if (_accumalateEventArg != null && !_accumalateEventArg.Equals(args))
+                if (_riseCountCalled > 1 && _accumalateEventArg != null && !_accumalateEventArg.Equals(args))
                     throw new Exception("Dev. Аккумуляция событий с разными аргументами не реализована/не предполагалась");
 
                 _accumalateEventArg = args;
