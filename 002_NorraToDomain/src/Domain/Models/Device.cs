@@ -290,7 +290,8 @@ namespace NorraTo.Domain.Models
 
             foreach (var abonent in _abonents)
             {
-                d.AddAbonent(abonent.Value);
+                d._abonents.TryAdd(abonent.Key, abonent.Value);
+                d.StoreAbonentConnection(abonent.Value);
             }
 
             return d;

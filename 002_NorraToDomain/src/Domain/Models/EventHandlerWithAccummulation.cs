@@ -66,6 +66,7 @@ namespace NorraTo.Domain.Models
         public class EventAccumulationStoper : IDisposable
         {
             private readonly EventHandlerWithAccumulation<TSender, TEventArgs> _eventAccumulator;
+            private bool _stopped;
 
             public EventAccumulationStoper(EventHandlerWithAccumulation<TSender, TEventArgs> eventAccumulator)
             {
@@ -74,6 +75,8 @@ namespace NorraTo.Domain.Models
 
             public void Stop()
             {
+                if (_stopped) return;
+                _stopped = true;
                 _eventAccumulator.StopAccamulate();
             }
 

@@ -13,7 +13,7 @@ namespace NorraTo.Domain.Models.Redundancy
         {
             var sb = new StringBuilder();
 
-            sb.Append($"Title: {Title}")
+            sb.Append($"Title: {Title}\n")
                 .AppendLine($"Status: {Status}")
                 .AppendLine($"Detail: {Detail}");
 

@@ -62,15 +62,16 @@ namespace NorraTo.Domain.Models
 			hashCode = hashCode * -1521134295 + RowsCount.GetHashCode();
 			hashCode = hashCode * -1521134295 + ColumnsCount.GetHashCode();
 			hashCode = hashCode * -1521134295 + TotalElementsCount.GetHashCode();
-			hashCode = hashCode * -1521134295 + EqualityComparer<List<string>>.Default.GetHashCode(VuAbonents);
+			hashCode = hashCode * -1521134295 + (VuAbonents?.Count ?? 0);
 			hashCode = hashCode * -1521134295 + Mode.GetHashCode();
-			hashCode = hashCode * -1521134295 + Title.GetHashCode();
+			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Title);
 			return hashCode;
 		}
 
 		public void SetNewVuAbonents(List<string> vuAbonents)
 		{
 			this.VuAbonents = new List<string>(vuAbonents);
+			this._parent?.Changed.Raise(EventArgs.Empty);
 		}
 
 		public void ChangeMode(ControlBoardMode mode)

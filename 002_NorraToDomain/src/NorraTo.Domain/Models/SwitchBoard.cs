@@ -87,7 +87,7 @@ namespace NorraTo.Domain.Models
             var hashCode = -558058283;
             hashCode = hashCode * -1521134295 + RowsCount.GetHashCode();
             hashCode = hashCode * -1521134295 + ColumnsCount.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<AbonentPlaceHolder>>.Default.GetHashCode(_abonentPlaceHolders);
+            hashCode = hashCode * -1521134295 + _abonentPlaceHolders.Count;
             return hashCode;
         }
 
