@@ -28,7 +28,7 @@ namespace NorraTo.Domain.Models
             if (_startAccamulate == 1)
             {
                 _riseCountCalled++;
-                if (_accumalateEventArg != null && !_accumalateEventArg.Equals(args))
+                if (_riseCountCalled > 1 && _accumalateEventArg != null && !_accumalateEventArg.Equals(args))
                     throw new Exception("Dev. Аккумуляция событий с разными аргументами не реализована/не предполагалась");
 
                 _accumalateEventArg = args;
@@ -66,6 +66,7 @@ namespace NorraTo.Domain.Models
         public class EventAccumulationStoper : IDisposable
         {
             private readonly EventHandlerWithAccumulation<TSender, TEventArgs> _eventAccumulator;
+            private bool _stopped;
 
             public EventAccumulationStoper(EventHandlerWithAccumulation<TSender, TEventArgs> eventAccumulator)
             {
@@ -74,6 +75,8 @@ namespace NorraTo.Domain.Models
 
             public void Stop()
             {
+                if (_stopped) return;
+                _stopped = true;
                 _eventAccumulator.StopAccamulate();
             }
 
