@@ -617,6 +617,8 @@ namespace NorraTo.Wpf.ViewModels.ConfigMatrix
             if (_matrixControl == null)
             {
                 InitMatrixItemsControlList();
+                if (_matrixControl == null)
+                    return;
             }
             var matrixItemsFC = _matrixItemsControlList;
             if (matrixItemsFC != null)

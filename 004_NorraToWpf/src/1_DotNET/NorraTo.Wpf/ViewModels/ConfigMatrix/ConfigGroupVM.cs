@@ -116,6 +116,8 @@ namespace NorraTo.Wpf.ViewModels.ConfigMatrix
                 if (Items.Count > 0)
                     result = true;
                 Items.Clear();
+                if (result)
+                    Changed?.Invoke(this);
                 return result;
             }
 
@@ -133,6 +135,7 @@ namespace NorraTo.Wpf.ViewModels.ConfigMatrix
 
             if (removed.Count > 0)
             {
+                result = true;
                 foreach (var item in removed)
                 {
                     RemoveItem(item);
@@ -141,6 +144,7 @@ namespace NorraTo.Wpf.ViewModels.ConfigMatrix
             
             if (loopIndex < data.Items.Count)
             {
+                result = true;
                 for (var i = loopIndex; i < data.Items.Count; i++)
                 {
                     var newItem = data.Items[i];

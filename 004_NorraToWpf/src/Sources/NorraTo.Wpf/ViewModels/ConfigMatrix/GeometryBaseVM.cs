@@ -159,8 +159,15 @@ namespace NorraTo.Wpf.ViewModels.ConfigMatrix
                 isChanged = true;
             }
 
+            if (CountItem != items)
+            {
+                CountItem = items;
+                isChanged = true;
+            }
+
             CountColumnText = CountColumn.ToString();
             CountRowText = CountRow.ToString();
+            CountItemText = CountItem.ToString();
 
             return isChanged;
         }
