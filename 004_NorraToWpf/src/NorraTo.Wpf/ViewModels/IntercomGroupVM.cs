@@ -193,8 +193,10 @@ namespace NorraTo.Wpf.ViewModels
             })));
 
             foreach (var item in UnselectedAbonents) ReSubscribeToAbonentCheckedChangeEvent(item);
+            OnPropertyChanged(nameof(UnselectedAbonents));
 
             SelectedAbonents = new ObservableCollection<IntercomAbonentView>(_store.Abonents.Select(a => new IntercomAbonentView(a, true)).Where(x => abonents.Exists(y => y.AbonentId == x.Id)));
+            foreach (var item in SelectedAbonents) item.OnIntercomAbonentCheckedChange += OnIntercomAbonentCheckedChange;
         }
 
         private void ReSubscribeToAbonentCheckedChangeEvent(IntercomDeviceView device_view)
@@ -209,6 +211,7 @@ namespace NorraTo.Wpf.ViewModels
         private void OnIntercomAbonentCheckedChange(IntercomAbonentView view)
         {
             ((DelegateCommand)MoveAbonentsToSelectedGroupCommand)?.RaiseCanExecuteChanged();
+            ((DelegateCommand)MoveAbonentsToUnSelectedGroupCommand)?.RaiseCanExecuteChanged();
         }
 
         private void MoveAbonentsToSelectedGroup(object obj)
@@ -242,6 +245,7 @@ namespace NorraTo.Wpf.ViewModels
         private void MoveAbonentToRight(IntercomAbonentView abonent_view)
         {
             SelectedAbonents.Add(abonent_view);
+            OnPropertyChanged(nameof(Partners));
 
             UpdateIntercomDeviceView(abonent_view.Abonent);
         }
@@ -249,6 +253,7 @@ namespace NorraTo.Wpf.ViewModels
         private void MoveAbonentToLeft(IntercomAbonentView abonent_view)
         {
             SelectedAbonents.Remove(abonent_view);
+            OnPropertyChanged(nameof(Partners));
 
             UpdateIntercomDeviceView(abonent_view.Abonent);
         }
