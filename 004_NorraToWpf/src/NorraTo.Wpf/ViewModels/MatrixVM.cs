@@ -925,7 +925,7 @@ namespace NorraTo.Wpf.ViewModels
                     for (int i = 0; i < headerItems.Count; i++)
                     {
                         var item = headerItems[i];
-                        if (item.IsAbonent && item.Device == targetItem.Device)
+                        if ((item.IsAbonent || _targetItemIndex == -1) && item.Device == targetItem.Device)
                         {
                             _targetItemIndex = i;
                         }
@@ -1327,6 +1327,7 @@ namespace NorraTo.Wpf.ViewModels
                 var abonentIds = _selectedItems
                     .Where(i => i.IsAbonent)
                     .Select(i => i.Abonent.Id)
+                    .Distinct()
                     .ToList();
                 var cmd = new Connect2AbonentsCommand()
                 {
