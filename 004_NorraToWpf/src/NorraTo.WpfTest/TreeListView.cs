@@ -16,7 +16,7 @@ namespace NorraTo.Wpf
             DependencyProperty.Register("AllowsColumnReorder",
                 typeof(bool),
                 typeof(TreeListView),
-                new UIPropertyMetadata(null));
+                new UIPropertyMetadata(false));
 
         public static readonly DependencyProperty ColumnsProperty =
             DependencyProperty.Register("Columns",
