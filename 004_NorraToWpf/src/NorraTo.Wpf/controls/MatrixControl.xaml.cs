@@ -56,6 +56,8 @@ namespace NorraTo.Wpf.Controls
         }
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            if (_vm != null)
+                _vm.OnAllContentUpdated -= Items_Rebuild;
             _vm = this.DataContext as MatrixVM;
 
             if (_vm != null)
@@ -64,18 +66,24 @@ namespace NorraTo.Wpf.Controls
                 AllocateNodes(_vm.ContentReal);
             }
 
+            headerV.SizeChanged -= ResizeHeaderColumn;
             headerV.SizeChanged += ResizeHeaderColumn;
 
             // Нахождение и присоединение дочерних элементов управления
             // Scroller - основной скроллер таблицы.
+            ControlFinder.FindVisualChild<ScrollViewer>(this, "HeaderVerticalScroll").ScrollChanged -= ScrollChangedSync;
             ControlFinder.FindVisualChild<ScrollViewer>(this, "HeaderVerticalScroll").ScrollChanged += ScrollChangedSync;
+            ControlFinder.FindVisualChild<ScrollViewer>(this, "HeaderHorizontalScroll").ScrollChanged -= ScrollChangedSync;
             ControlFinder.FindVisualChild<ScrollViewer>(this, "HeaderHorizontalScroll").ScrollChanged += ScrollChangedSync;
+            ControlFinder.FindVisualChild<ScrollViewer>(this, "FakeHeaderVerticalScroll").ScrollChanged -= ScrollChangedSync;
             ControlFinder.FindVisualChild<ScrollViewer>(this, "FakeHeaderVerticalScroll").ScrollChanged += ScrollChangedSync;
 
+            ControlFinder.FindVisualChild<VirtualizingStackPanel>(this, "VerticalHeaderPanel").SizeChanged -= ResizeVerticalHeaderPanel;
             ControlFinder.FindVisualChild<VirtualizingStackPanel>(this, "VerticalHeaderPanel").SizeChanged += ResizeVerticalHeaderPanel;
 
             if (grid != null)
             {
+                grid.OnRebuiltVisuals -= grid_Loaded;
                 grid.OnRebuiltVisuals += grid_Loaded;
             }
         }
