@@ -15,7 +15,7 @@ namespace NorraTo.Wpf.Controls
             FormattedText ft = null;
             double y = this.ActualHeight - 3;
             
-            for (double x = Minimum; x <= Maximum; x += TickFrequency)
+            for (double x = Minimum; x <= Maximum; x = System.Math.Round(x + TickFrequency, 10))
             {
                 ft = new FormattedText(
                     x.ToString(),
