@@ -1,5 +1,7 @@
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
@@ -8,6 +10,7 @@ using NorraTo.Application.Store;
 using NorraTo.Application.UseCases.Authorization.Commands;
 using NorraTo.Application.UseCases.Communications.Commands;
 using NorraTo.Application.UseCases.SystemCommands.Commands;
+using NorraTo.Infrastructure.SynapseServiceClient;
 using Xunit;
 
 namespace NorraTo.Tests
@@ -40,6 +43,26 @@ namespace NorraTo.Tests
 
             Assert.Equal("Некорректный логин/пароль", e.InnerException.Message);
             Assert.Equal(StoreState.StateEnum.NotInited, program.GetRequiredService<DomainStore>().State.GetState());
+        }
+
+        [Fact]
+        public async Task J1_login_refused_as_unauthorized_is_refused_with_that_error()
+        {
+            var url = $"http://127.0.0.1:{StandIn.FreePort()}/";
+            using var server = new HttpListener { Prefixes = { url } };
+            server.Start();
+            _ = Task.Run(async () =>
+            {
+                var c = await server.GetContextAsync();
+                c.Response.StatusCode = 401;
+                await c.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("{\"Title\":\"Доступ запрещён\",\"Status\":401}"));
+                c.Response.Close();
+            });
+
+            var e = await Assert.ThrowsAsync<SynapseCallErrorException>(() =>
+                new SynapseClient(new SynapseClientSettings { Url = url }, null).LoginAsync("admin", "admin", "test"));
+
+            Assert.Equal((401, "Доступ запрещён"), (e.HttpStatusCode, e.Message));
         }
 
         [Fact]

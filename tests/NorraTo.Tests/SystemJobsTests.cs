@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using FluentValidation;
 using MediatR;
@@ -10,6 +13,7 @@ using NorraTo.Application.UseCases.SystemCommands.Commands;
 using NorraTo.Domain.Models;
 using NorraTo.Domain.Models.Redundancy;
 using NorraTo.Domain.Models.Redundancy.Enums;
+using NorraTo.Infrastructure.SynapseServiceClient;
 using Xunit;
 
 namespace NorraTo.Tests
@@ -101,6 +105,31 @@ namespace NorraTo.Tests
 
             Assert.Contains("Status: 422", error);
             Assert.Equal(ServerState.Standby, (await mediator.Send(new GetRedundancyStateCommand { Server = RedundancyRole.B })).state.ServerState);
+        }
+
+        [Fact]
+        public async Task Redundancy_put_answered_with_no_content_is_success_and_an_error_without_json_comes_back_as_text()
+        {
+            var url = $"http://127.0.0.1:{StandIn.FreePort()}/";
+            using var server = new HttpListener { Prefixes = { url } };
+            server.Start();
+            var answers = new Queue<(int status, string body)>(new[] { (204, ""), (500, ""), (502, "Bad Gateway") });
+            _ = Task.Run(async () =>
+            {
+                while (answers.TryDequeue(out var answer))
+                {
+                    var c = await server.GetContextAsync();
+                    c.Response.StatusCode = answer.status;
+                    await c.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(answer.body));
+                    c.Response.Close();
+                }
+            });
+            var client = new SynapseSystemClient(new SynapseClientSettings { RedundancyServerAUrl = url });
+            var active = new RedundancyParams { ServerState = ServerState.Active };
+
+            Assert.Null(await client.PutRedundancyParams(RedundancyRole.A, active));
+            Assert.Contains("Status: 500", await client.PutRedundancyParams(RedundancyRole.A, active));
+            Assert.Contains("Bad Gateway", await client.PutRedundancyParams(RedundancyRole.A, active));
         }
     }
 }

@@ -69,9 +69,18 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
                     using (var response = await httpClient.SendAsync(request))
                     {
                         var body = await response.Content.ReadAsStringAsync();
-                        if (response.StatusCode != HttpStatusCode.OK)
+                        if (!response.IsSuccessStatusCode)
                         {
-                            return (JsonConvert.DeserializeObject<ErrorResponse>(body).ToModel().ToString(), default);
+                            ErrorResponse error = null;
+                            try
+                            {
+                                error = JsonConvert.DeserializeObject<ErrorResponse>(body);
+                            }
+                            catch (JsonException)
+                            {
+                            }
+                            error = error ?? new ErrorResponse { Title = response.ReasonPhrase, Status = (int)response.StatusCode, Detail = body };
+                            return (error.ToModel().ToString(), default);
                         }
                         return (null, JsonConvert.DeserializeObject<T>(body));
                     }

@@ -56,6 +56,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
                 {
                     throw new NorraTo.Application.Exceptions.SynapseCallErrorException("Некорректный логин/пароль", null, NorraTo.Application.Exceptions.SynapseCallErrorException.RequestProcessProblem.BadData);
                 }
+                throw;
             }
             var user = await client.GetCurrentUserAsync(_sessionId);
             return Mappers.ToDomain(user);
