@@ -100,7 +100,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
                 case "Device":
                     return IntercomAbonentType.DeviceAbonent;
                 default:
-                    throw new Exception($"Неизвестный тип абонента технической связи: ${type}");
+                    throw new Exception($"Неизвестный тип абонента технической связи: {type}");
             }
         }
 
@@ -123,7 +123,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
                 case "OutCall": return IntercomCallState.OutCall;
                 case "Dialog": return IntercomCallState.Dialog;
                 default:
-                    throw new Exception($"Неизвестный вариант состояния технической связи: ${state}");
+                    throw new Exception($"Неизвестный вариант состояния технической связи: {state}");
             }
         }
 

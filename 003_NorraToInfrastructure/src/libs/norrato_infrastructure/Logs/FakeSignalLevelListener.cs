@@ -12,7 +12,7 @@ namespace NorraTo.Application.Infrastructure.AbonentSignalLevelsListener
     /// </summary>
     internal class FakeSignalLevelListener : ISignalLevelListener, IDisposable
     {
-        private Random _rnd = new Random();
+        private Random _rnd = Random.Shared;
         private readonly string _ip_addr;
         private readonly int _port;
         private readonly ILogger _logger;
@@ -67,6 +67,7 @@ namespace NorraTo.Application.Infrastructure.AbonentSignalLevelsListener
         {
             _cts?.Cancel();
             _cts = null;
+            _timer?.Dispose();
         }
 
         /// <summary>

@@ -139,7 +139,7 @@ namespace NorraTo.Infrastructure.Logs
                     {
                         while (!stream.EndOfStream)
                         {
-                            var props = stream.ReadLine().Split(new char[] { '@' });
+                            var props = stream.ReadLine().Split(new char[] { '@' }, 4);
                             if (props.Length >= 3)
                             {
                                 LogItem item = new LogItem();
