@@ -251,7 +251,7 @@ namespace NorraTo.Wpf.ViewModels
                 }, arg => 
                     { 
                         var vm = (AdminAbonentMonitoringItemVM)arg; 
-                        return !vm.IsDialog && !vm.IsListen && !vm.HasLoop && !vm.HasTone; 
+                        return vm != null && !vm.IsDialog && !vm.IsListen && !vm.HasLoop && !vm.HasTone; 
                     })); 
             }
         }
@@ -279,6 +279,9 @@ namespace NorraTo.Wpf.ViewModels
                 HasTone2Server = false;
                 HasLoop = false;
                 HasLoopBack = false;
+                SignalIn = null;
+                SignalOut = null;
+                HasSignal = false;
                 GroupId = null;
                 ToolTipValue = null;
             }

@@ -131,17 +131,17 @@ namespace NorraTo.Wpf.ViewModels
 
         public async Task<bool> AttachItemToAbonent(Abonent abonent)
         {
-            // DeAttachFromEvent
-            if (SelectedItem is AdminAbonentMonitoringItemVM)
-            {
-                if (((AdminAbonentMonitoringItemVM)SelectedItem)?.DomainObject != null)
-                    ((AdminAbonentMonitoringItemVM)SelectedItem).DomainObject.Changed.Event -= Changed_Event;
-            }
-            if (abonent != null)
-                abonent.Changed.Event += Changed_Event;
-
             if (AlertIfNotEmpty(abonent) && IfNotExists(abonent))
             {
+                // DeAttachFromEvent
+                if (SelectedItem is AdminAbonentMonitoringItemVM)
+                {
+                    if (((AdminAbonentMonitoringItemVM)SelectedItem)?.DomainObject != null)
+                        ((AdminAbonentMonitoringItemVM)SelectedItem).DomainObject.Changed.Event -= Changed_Event;
+                }
+                if (abonent != null)
+                    abonent.Changed.Event += Changed_Event;
+
                 await DataRebuilder.AppendAbonentToItem(ActualGroups, SelectedItem, abonent, ActualGeometry, true);
                 ReCalculate();
                 SetSelected(null);
