@@ -115,12 +115,28 @@ namespace NorraTo.Wpf.ViewModels
         public DelegateCommand SaveCommand => _setSaveCommand ?? (_setSaveCommand = 
                                                            new DelegateCommand(async obj =>
             {
-                await Mediatr.Send(new ChangeAbonentGainCommand
+                try
                 {
-                    Id = Abonent.Id,
-                    InGain = InGain,    
-                    OutGain = OutGain
-                });
+                    await Mediatr.Send(new ChangeAbonentGainCommand
+                    {
+                        Id = Abonent.Id,
+                        InGain = InGain,    
+                        OutGain = OutGain
+                    });
+                }
+                catch (ValidationException exception)
+                {
+                    MessageBox.Show(exception.Message, SystemSettings.AppName, MessageBoxButton.OK, MessageBoxImage.Stop);
+                }
+                catch (BusinessLogicException exception)
+                {
+                    MessageBox.Show(exception.Message, SystemSettings.AppName, MessageBoxButton.OK, MessageBoxImage.Stop);
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show("Извините, непредвиденная ошибка! Повторите попытку позднее.", SystemSettings.AppName,
+                        MessageBoxButton.OK, MessageBoxImage.Stop);
+                }
             }));
 
         public class SetInGainParameter
