@@ -126,12 +126,16 @@ namespace NorraTo.Wpf
                 }
                 else
                 {
-                    if (Mouse.OverrideCursor != null)
+                    if (Mouse.OverrideCursor == null)
                     {
                         Mouse.OverrideCursor = Cursors.Wait;
                     }
 
+                    // Закрытие откладывается до сброса режимов панели контроля: после await отмена уже не действует
+                    e.Cancel = true;
                     await MatrixManager.OperatorMonitoringViewModel.ClosePanel();
+                    Closing -= OperatorWindow_Closing;
+                    Close();
                 }
             }
             catch (ValidationException ex)
