@@ -407,6 +407,10 @@ namespace NorraTo.Wpf.ViewModels.Operator
                     this._currentGroup = AbonentPlaceHolder.Abonent.Group;
                     _currentGroup.Changed.Event += updateGroupData;
                 }
+                else
+                {
+                    this._currentGroup = null;
+                }
 
                 if (this.AbonentPlaceHolder.Abonent.Signal != null)
                 {

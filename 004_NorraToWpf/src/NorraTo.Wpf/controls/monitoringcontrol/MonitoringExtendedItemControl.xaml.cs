@@ -77,6 +77,7 @@ namespace NorraTo.Wpf.Controls.MonitoringControl
 
             _timer?.Stop();
             MessageText.Text = valueName;
+            MessageBorder.Visibility = Visibility.Visible;
             _timer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(2) };
             _timer.Tick += (o, e) =>
             {
