@@ -94,10 +94,10 @@ namespace NorraTo.Wpf.ViewModels
             _vmFactory = vmFactory;
             _operatorBoard = operatorBoard;
 
-            _selectionTimer.Tick += (o, e) => Reset();
+            _selectionTimer.Tick += Timer_Tick;
             _selectionTimer.Interval = SystemSettings.SelectionTimeout;
 
-            _connectionTimer.Tick += (o, e) => Reset();
+            _connectionTimer.Tick += Timer_Tick;
             _connectionTimer.Interval = SystemSettings.ConnectedSelectionTimeout;
 
             if (operatorBoard != null)
@@ -116,8 +116,8 @@ namespace NorraTo.Wpf.ViewModels
 
         public void UnbindEvents()
         {
-            _selectionTimer.Tick += (o, e) => Reset();
-            _connectionTimer.Tick += (o, e) => Reset();
+            _selectionTimer.Tick -= Timer_Tick;
+            _connectionTimer.Tick -= Timer_Tick;
 
             foreach (var group in Groups)
             {
@@ -211,6 +211,8 @@ namespace NorraTo.Wpf.ViewModels
             if (sender.SwitchBoard.AbonentPlaceHolders != null)
             {
                 UnbindEvents();
+                _selectionTimer.Tick += Timer_Tick;
+                _connectionTimer.Tick += Timer_Tick;
                 var newGroups = BuildMatrix(sender.SwitchBoard.AbonentPlaceHolders.ToList());
 
                 Groups = newGroups;
@@ -219,6 +221,8 @@ namespace NorraTo.Wpf.ViewModels
                 Sort(geomerty, false);
             }
         }
+
+        private void Timer_Tick(object sender, EventArgs e) => Reset();
 
         public void Sort(GeometryBaseVM geometry, bool useItemCount)
         {
@@ -478,6 +482,13 @@ namespace NorraTo.Wpf.ViewModels
                 }
             }
             _selectedItems.Clear();
+            if (_mainAbonent != null)
+            {
+                // флаг главного абонента состоявшейся группы ведёт само соединение
+                if (!_mainAbonent.HasConnected)
+                    _mainAbonent.IsMain = false;
+                _mainAbonent = null;
+            }
             State = OperatorMatrixState.Default;
             OnSelectedChange?.Invoke();
         }
