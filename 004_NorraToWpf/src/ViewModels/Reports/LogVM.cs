@@ -142,7 +142,7 @@ namespace NorraTo.Wpf.ViewModels
             FilterAbonents = window.SelectedAbonents;
         }
 
-        private void Report(object obj)
+        private async void Report(object obj)
         {
             var dlg = new SaveFileDialog();
             dlg.Filter = "Excel Documents|*.xlsx";
@@ -151,12 +151,19 @@ namespace NorraTo.Wpf.ViewModels
             if (result == false)
                 return;
 
-            _mediatr.Send(new ConnectionLogReportCommand
+            try
             {
-                FilePath = dlg.FileName,
-                ConnectionLogItems = ConnectionLogs.ToList(),
-                ConnectionLogStatItems = ConnectionStatLogs.ToList()
-            });
+                await _mediatr.Send(new ConnectionLogReportCommand
+                {
+                    FilePath = dlg.FileName,
+                    ConnectionLogItems = ConnectionLogs.ToList(),
+                    ConnectionLogStatItems = ConnectionStatLogs.ToList()
+                });
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, SystemSettings.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void DownloadAudioLogs(object obj)
@@ -184,12 +191,12 @@ namespace NorraTo.Wpf.ViewModels
                 {
                     try
                     {
-                        File.Move(file, Path.Combine(dstPath, Path.GetFileName(file)));
+                        File.Copy(file, Path.Combine(dstPath, Path.GetFileName(file)));
                         copyLogProgress.ProgressValue++;
                     }
                     catch (Exception ex)
                     {
-                        _logger.LogError(ex, $"Error while file {file} move");
+                        _logger.LogError(ex, $"Error while file {file} copy");
                     }
                 }
             };
