@@ -233,7 +233,15 @@ namespace NorraTo.Wpf.ViewModels
                                 ToneEnable = IsToneEnable
                             };
 
-                            await _mediatr.Send(command);
+                            try
+                            {
+                                await _mediatr.Send(command);
+                            }
+                            catch
+                            {
+                                IsToneEnable = !IsToneEnable;
+                                throw;
+                            }
                         });
 
                     _isProcessing = false;

@@ -3,7 +3,9 @@ using NorraTo.Application.Store;
 using NorraTo.Application.UseCases.License.Commands;
 using NorraTo.Domain.Models;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
+using System.Windows;
 using NorraTo.Wpf.Extensions;
 
 namespace NorraTo.Wpf.ViewModels
@@ -44,7 +46,9 @@ namespace NorraTo.Wpf.ViewModels
             _vmFactory = vmFactory;
             _store.License.Changed.Event += LicenseChangedEvent;
 
-            Task.Run(async () => { await _mediatr.Send(new LoadLicenseCommand()); });
+            Task.Run(async () => { await _mediatr.Send(new LoadLicenseCommand()); })
+                .ContinueWith(t => MessageBox.Show(t.Exception.InnerException.Message, SystemSettings.AppName, MessageBoxButton.OK, MessageBoxImage.Error),
+                    CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         private void LicenseChangedEvent(LicenseSubStore sender, System.EventArgs args)

@@ -67,6 +67,8 @@ namespace NorraTo.Wpf.Windows
                 .ContinueWith(x =>
                 {
                     Close();
+                    if (x.IsFaulted)
+                        MessageBox.Show("Извините, непредвиденная ошибка! Повторите попытку позднее.", SystemSettings.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
                 }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 

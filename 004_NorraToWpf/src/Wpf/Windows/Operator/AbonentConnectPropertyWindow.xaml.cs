@@ -26,11 +26,11 @@ namespace NorraTo.Wpf.Windows.Operator
                 Title += $" ({ItemVM.GroupName})";
 
             DataContext = ItemVM;
+            Closed += (s, e) => ItemVM.UnbindEvents();
         }
 
         private void OnCloseExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            ItemVM.UnbindEvents();
             Close();
         }
     }
