@@ -197,7 +197,7 @@ namespace NorraTo.Wpf.ViewModels
 
         public void MatrixRecreate(OperatorBoard sender)
         {
-            if (sender.SwitchBoard == null)
+            if (sender != null && sender.SwitchBoard == null)
             {
                 throw new ArgumentException("SwitchBoard");
             }
