@@ -155,7 +155,7 @@ namespace NorraTo.Domain.Models
 		public bool IsConnectedWith(Device device)
 		{
 			if (this.Communication == null) return false;
-			return this.Communication.Abonents.Any(a => a != this && (object)a.Device == (object)device);
+			return this.Communication.Abonents.Any(a => a != this && a.Device == device);
 		}
 
 		public void AddTestMode(AbonentTestMode mode)
