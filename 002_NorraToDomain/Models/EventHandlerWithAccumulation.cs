@@ -50,11 +50,11 @@ namespace NorraTo.Domain.Models
             int riseCount = _riseCountCalled;
             TEventArgs arg = _accumalateEventArg;
 
-            int i = Interlocked.Exchange(ref _startAccamulate, 0);
+            int wasAccumulating = Interlocked.Exchange(ref _startAccamulate, 0);
             _riseCountCalled = 0;
             _accumalateEventArg = default(TEventArgs);
 
-            if (i == 0)
+            if (wasAccumulating == 0)
                 throw new Exception("dev. Уже сброшен сбор событий");
 
             if (riseCount > 0)

@@ -53,14 +53,14 @@ namespace NorraTo.Domain.Models
 
         public override bool Equals(object obj)
         {
-            var user = obj as SynIntercomGroup;
+            var group = obj as SynIntercomGroup;
 
-            return user != null
-                && Id == user.Id
-                && Name == user.Name
-                && Description == user.Description
-                && Abonents.Count == user.Abonents.Count
-                && Abonents.TrueForAll(x => user.Abonents.Exists(y => x.AbonentId == y.AbonentId && x.Type == y.Type));
+            return group != null
+                && Id == group.Id
+                && Name == group.Name
+                && Description == group.Description
+                && Abonents.Count == group.Abonents.Count
+                && Abonents.TrueForAll(x => group.Abonents.Exists(y => x.AbonentId == y.AbonentId && x.Type == y.Type));
         }
 
         public override int GetHashCode()
