@@ -27,15 +27,15 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
       if (synapseSessionId == null)
         throw new ValidationException(cannotBeNull, nameof (synapseSessionId));
       bool shouldTrace = ServiceClientTracing.IsEnabled;
-      string invocationId = (string) null;
+      string invocationId = null;
       if (shouldTrace)
       {
         invocationId = ServiceClientTracing.NextInvocationId.ToString();
         Dictionary<string, object> tracingParameters = new Dictionary<string, object>();
-        tracingParameters.Add(nameof (id), (object) id);
-        tracingParameters.Add(nameof (synapseSessionId), (object) synapseSessionId);
-        tracingParameters.Add(nameof (cancellationToken), (object) cancellationToken);
-        ServiceClientTracing.Enter(invocationId, (object) this, "ResetDevice", (IDictionary<string, object>) tracingParameters);
+        tracingParameters.Add(nameof (id), id);
+        tracingParameters.Add(nameof (synapseSessionId), synapseSessionId);
+        tracingParameters.Add(nameof (cancellationToken), cancellationToken);
+        ServiceClientTracing.Enter(invocationId, this, "ResetDevice", tracingParameters);
       }
       string absoluteUri = this.BaseUri.AbsoluteUri;
       string url = new Uri(new Uri(absoluteUri + (absoluteUri.EndsWith("/") ? "" : "/")), "api/device/{id}/reset").ToString();
@@ -55,22 +55,22 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
         {
           if (_httpRequest.Headers.Contains(keyValuePair.Key))
             _httpRequest.Headers.Remove(keyValuePair.Key);
-          _httpRequest.Headers.TryAddWithoutValidation(keyValuePair.Key, (IEnumerable<string>) keyValuePair.Value);
+          _httpRequest.Headers.TryAddWithoutValidation(keyValuePair.Key, keyValuePair.Value);
         }
       }
-      string _requestContent = (string) null;
+      string _requestContent = null;
       if (shouldTrace)
         ServiceClientTracing.SendRequest(invocationId, _httpRequest);
       cancellationToken.ThrowIfCancellationRequested();
-      HttpResponseMessage _httpResponse = await ((HttpMessageInvoker) this.HttpClient).SendAsync(_httpRequest, cancellationToken).ConfigureAwait(false);
+      HttpResponseMessage _httpResponse = await this.HttpClient.SendAsync(_httpRequest, cancellationToken).ConfigureAwait(false);
       if (shouldTrace)
         ServiceClientTracing.ReceiveResponse(invocationId, _httpResponse);
       HttpStatusCode statusCode = _httpResponse.StatusCode;
       cancellationToken.ThrowIfCancellationRequested();
-      string _responseContent = (string) null;
+      string _responseContent = null;
       if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Unauthorized && statusCode != HttpStatusCode.NotFound && statusCode != HttpStatusCode.InternalServerError)
       {
-        HttpOperationException _ex = new HttpOperationException(string.Format("Operation returned an invalid status code '{0}'", (object) statusCode));
+        HttpOperationException _ex = new HttpOperationException(string.Format("Operation returned an invalid status code '{0}'", statusCode));
         if (_httpResponse.Content != null)
           _responseContent = await _httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
         else
@@ -78,7 +78,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
         _ex.Request = new HttpRequestMessageWrapper(_httpRequest, _requestContent);
         _ex.Response = new HttpResponseMessageWrapper(_httpResponse, _responseContent);
         if (shouldTrace)
-          ServiceClientTracing.Error(invocationId, (Exception) _ex);
+          ServiceClientTracing.Error(invocationId, _ex);
         _httpRequest.Dispose();
         if (_httpResponse != null)
           _httpResponse.Dispose();
@@ -99,7 +99,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (statusCode == HttpStatusCode.NotFound)
@@ -114,7 +114,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (statusCode == HttpStatusCode.InternalServerError)
@@ -129,11 +129,11 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (shouldTrace)
-        ServiceClientTracing.Exit(invocationId, (object) _result);
+        ServiceClientTracing.Exit(invocationId, _result);
       return _result;
     }
 
@@ -149,15 +149,15 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
       if (synapseSessionId == null)
         throw new ValidationException(cannotBeNull, nameof (synapseSessionId));
       bool shouldTrace = ServiceClientTracing.IsEnabled;
-      string invocationId = (string) null;
+      string invocationId = null;
       if (shouldTrace)
       {
         invocationId = ServiceClientTracing.NextInvocationId.ToString();
         Dictionary<string, object> tracingParameters = new Dictionary<string, object>();
-        tracingParameters.Add(nameof (deviceConfig), (object) deviceConfig);
-        tracingParameters.Add(nameof (synapseSessionId), (object) synapseSessionId);
-        tracingParameters.Add(nameof (cancellationToken), (object) cancellationToken);
-        ServiceClientTracing.Enter(invocationId, (object) this, "ChangeDevice", (IDictionary<string, object>) tracingParameters);
+        tracingParameters.Add(nameof (deviceConfig), deviceConfig);
+        tracingParameters.Add(nameof (synapseSessionId), synapseSessionId);
+        tracingParameters.Add(nameof (cancellationToken), cancellationToken);
+        ServiceClientTracing.Enter(invocationId, this, "ChangeDevice", tracingParameters);
       }
       string absoluteUri = this.BaseUri.AbsoluteUri;
       string url = new Uri(new Uri(absoluteUri + (absoluteUri.EndsWith("/") ? "" : "/")), "api/device").ToString();
@@ -176,28 +176,28 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
         {
           if (_httpRequest.Headers.Contains(keyValuePair.Key))
             _httpRequest.Headers.Remove(keyValuePair.Key);
-          _httpRequest.Headers.TryAddWithoutValidation(keyValuePair.Key, (IEnumerable<string>) keyValuePair.Value);
+          _httpRequest.Headers.TryAddWithoutValidation(keyValuePair.Key, keyValuePair.Value);
         }
       }
-      string _requestContent = (string) null;
+      string _requestContent = null;
       if (deviceConfig != null)
       {
-        _requestContent = SafeJsonConvert.SerializeObject((object) deviceConfig, this.SerializationSettings);
-        _httpRequest.Content = (HttpContent) new StringContent(_requestContent, Encoding.UTF8);
+        _requestContent = SafeJsonConvert.SerializeObject(deviceConfig, this.SerializationSettings);
+        _httpRequest.Content = new StringContent(_requestContent, Encoding.UTF8);
         _httpRequest.Content.Headers.ContentType = MediaTypeHeaderValue.Parse("application/json; charset=utf-8");
       }
       if (shouldTrace)
         ServiceClientTracing.SendRequest(invocationId, _httpRequest);
       cancellationToken.ThrowIfCancellationRequested();
-      HttpResponseMessage _httpResponse = await ((HttpMessageInvoker) this.HttpClient).SendAsync(_httpRequest, cancellationToken).ConfigureAwait(false);
+      HttpResponseMessage _httpResponse = await this.HttpClient.SendAsync(_httpRequest, cancellationToken).ConfigureAwait(false);
       if (shouldTrace)
         ServiceClientTracing.ReceiveResponse(invocationId, _httpResponse);
       HttpStatusCode statusCode = _httpResponse.StatusCode;
       cancellationToken.ThrowIfCancellationRequested();
-      string _responseContent = (string) null;
+      string _responseContent = null;
       if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Unauthorized && (statusCode != HttpStatusCode.NotFound && statusCode != HttpStatusCode.NotAcceptable) && (statusCode != (HttpStatusCode) 422 && statusCode != HttpStatusCode.InternalServerError))
       {
-        HttpOperationException _ex = new HttpOperationException(string.Format("Operation returned an invalid status code '{0}'", (object) statusCode));
+        HttpOperationException _ex = new HttpOperationException(string.Format("Operation returned an invalid status code '{0}'", statusCode));
         if (_httpResponse.Content != null)
           _responseContent = await _httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
         else
@@ -205,7 +205,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
         _ex.Request = new HttpRequestMessageWrapper(_httpRequest, _requestContent);
         _ex.Response = new HttpResponseMessageWrapper(_httpResponse, _responseContent);
         if (shouldTrace)
-          ServiceClientTracing.Error(invocationId, (Exception) _ex);
+          ServiceClientTracing.Error(invocationId, _ex);
         _httpRequest.Dispose();
         if (_httpResponse != null)
           _httpResponse.Dispose();
@@ -226,7 +226,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (statusCode == HttpStatusCode.NotFound)
@@ -241,7 +241,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (statusCode == HttpStatusCode.NotAcceptable)
@@ -256,7 +256,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (statusCode == (HttpStatusCode) 422)
@@ -271,7 +271,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (statusCode == HttpStatusCode.InternalServerError)
@@ -286,11 +286,11 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (shouldTrace)
-        ServiceClientTracing.Exit(invocationId, (object) _result);
+        ServiceClientTracing.Exit(invocationId, _result);
       return _result;
     }
 
@@ -303,14 +303,14 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
       if (synapseSessionId == null)
         throw new ValidationException(cannotBeNull, nameof (synapseSessionId));
       bool shouldTrace = ServiceClientTracing.IsEnabled;
-      string invocationId = (string) null;
+      string invocationId = null;
       if (shouldTrace)
       {
         invocationId = ServiceClientTracing.NextInvocationId.ToString();
         Dictionary<string, object> tracingParameters = new Dictionary<string, object>();
-        tracingParameters.Add(nameof (synapseSessionId), (object) synapseSessionId);
-        tracingParameters.Add(nameof (cancellationToken), (object) cancellationToken);
-        ServiceClientTracing.Enter(invocationId, (object) this, "GetAbonents", (IDictionary<string, object>) tracingParameters);
+        tracingParameters.Add(nameof (synapseSessionId), synapseSessionId);
+        tracingParameters.Add(nameof (cancellationToken), cancellationToken);
+        ServiceClientTracing.Enter(invocationId, this, "GetAbonents", tracingParameters);
       }
       string absoluteUri = this.BaseUri.AbsoluteUri;
       string url = new Uri(new Uri(absoluteUri + (absoluteUri.EndsWith("/") ? "" : "/")), "api/abonents").ToString();
@@ -329,22 +329,22 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
         {
           if (_httpRequest.Headers.Contains(keyValuePair.Key))
             _httpRequest.Headers.Remove(keyValuePair.Key);
-          _httpRequest.Headers.TryAddWithoutValidation(keyValuePair.Key, (IEnumerable<string>) keyValuePair.Value);
+          _httpRequest.Headers.TryAddWithoutValidation(keyValuePair.Key, keyValuePair.Value);
         }
       }
-      string _requestContent = (string) null;
+      string _requestContent = null;
       if (shouldTrace)
         ServiceClientTracing.SendRequest(invocationId, _httpRequest);
       cancellationToken.ThrowIfCancellationRequested();
-      HttpResponseMessage _httpResponse = await ((HttpMessageInvoker) this.HttpClient).SendAsync(_httpRequest, cancellationToken).ConfigureAwait(false);
+      HttpResponseMessage _httpResponse = await this.HttpClient.SendAsync(_httpRequest, cancellationToken).ConfigureAwait(false);
       if (shouldTrace)
         ServiceClientTracing.ReceiveResponse(invocationId, _httpResponse);
       HttpStatusCode statusCode = _httpResponse.StatusCode;
       cancellationToken.ThrowIfCancellationRequested();
-      string _responseContent = (string) null;
+      string _responseContent = null;
       if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Unauthorized && statusCode != HttpStatusCode.InternalServerError)
       {
-        HttpOperationException _ex = new HttpOperationException(string.Format("Operation returned an invalid status code '{0}'", (object) statusCode));
+        HttpOperationException _ex = new HttpOperationException(string.Format("Operation returned an invalid status code '{0}'", statusCode));
         if (_httpResponse.Content != null)
           _responseContent = await _httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
         else
@@ -352,7 +352,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
         _ex.Request = new HttpRequestMessageWrapper(_httpRequest, _requestContent);
         _ex.Response = new HttpResponseMessageWrapper(_httpResponse, _responseContent);
         if (shouldTrace)
-          ServiceClientTracing.Error(invocationId, (Exception) _ex);
+          ServiceClientTracing.Error(invocationId, _ex);
         _httpRequest.Dispose();
         if (_httpResponse != null)
           _httpResponse.Dispose();
@@ -366,14 +366,14 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
         _responseContent = await _httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
         try
         {
-          _result.Body = (object) SafeJsonConvert.DeserializeObject<IList<Abonent>>(_responseContent, this.DeserializationSettings);
+          _result.Body = SafeJsonConvert.DeserializeObject<IList<Abonent>>(_responseContent, this.DeserializationSettings);
         }
         catch (JsonException ex)
         {
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (statusCode == HttpStatusCode.Unauthorized)
@@ -381,14 +381,14 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
         _responseContent = await _httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
         try
         {
-          _result.Body = (object) SafeJsonConvert.DeserializeObject<ProblemDetails>(_responseContent, this.DeserializationSettings);
+          _result.Body = SafeJsonConvert.DeserializeObject<ProblemDetails>(_responseContent, this.DeserializationSettings);
         }
         catch (JsonException ex)
         {
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (statusCode == HttpStatusCode.InternalServerError)
@@ -396,18 +396,18 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
         _responseContent = await _httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
         try
         {
-          _result.Body = (object) SafeJsonConvert.DeserializeObject<ProblemDetails>(_responseContent, this.DeserializationSettings);
+          _result.Body = SafeJsonConvert.DeserializeObject<ProblemDetails>(_responseContent, this.DeserializationSettings);
         }
         catch (JsonException ex)
         {
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (shouldTrace)
-        ServiceClientTracing.Exit(invocationId, (object) _result);
+        ServiceClientTracing.Exit(invocationId, _result);
       return _result;
     }
 
@@ -423,15 +423,15 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
       if (synapseSessionId == null)
         throw new ValidationException(cannotBeNull, nameof (synapseSessionId));
       bool shouldTrace = ServiceClientTracing.IsEnabled;
-      string invocationId = (string) null;
+      string invocationId = null;
       if (shouldTrace)
       {
         invocationId = ServiceClientTracing.NextInvocationId.ToString();
         Dictionary<string, object> tracingParameters = new Dictionary<string, object>();
-        tracingParameters.Add(nameof (abonentConfig), (object) abonentConfig);
-        tracingParameters.Add(nameof (synapseSessionId), (object) synapseSessionId);
-        tracingParameters.Add(nameof (cancellationToken), (object) cancellationToken);
-        ServiceClientTracing.Enter(invocationId, (object) this, "ChangeAbonent", (IDictionary<string, object>) tracingParameters);
+        tracingParameters.Add(nameof (abonentConfig), abonentConfig);
+        tracingParameters.Add(nameof (synapseSessionId), synapseSessionId);
+        tracingParameters.Add(nameof (cancellationToken), cancellationToken);
+        ServiceClientTracing.Enter(invocationId, this, "ChangeAbonent", tracingParameters);
       }
       string absoluteUri = this.BaseUri.AbsoluteUri;
       string url = new Uri(new Uri(absoluteUri + (absoluteUri.EndsWith("/") ? "" : "/")), "api/abonent").ToString();
@@ -450,28 +450,28 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
         {
           if (_httpRequest.Headers.Contains(keyValuePair.Key))
             _httpRequest.Headers.Remove(keyValuePair.Key);
-          _httpRequest.Headers.TryAddWithoutValidation(keyValuePair.Key, (IEnumerable<string>) keyValuePair.Value);
+          _httpRequest.Headers.TryAddWithoutValidation(keyValuePair.Key, keyValuePair.Value);
         }
       }
-      string _requestContent = (string) null;
+      string _requestContent = null;
       if (abonentConfig != null)
       {
-        _requestContent = SafeJsonConvert.SerializeObject((object) abonentConfig, this.SerializationSettings);
-        _httpRequest.Content = (HttpContent) new StringContent(_requestContent, Encoding.UTF8);
+        _requestContent = SafeJsonConvert.SerializeObject(abonentConfig, this.SerializationSettings);
+        _httpRequest.Content = new StringContent(_requestContent, Encoding.UTF8);
         _httpRequest.Content.Headers.ContentType = MediaTypeHeaderValue.Parse("application/json; charset=utf-8");
       }
       if (shouldTrace)
         ServiceClientTracing.SendRequest(invocationId, _httpRequest);
       cancellationToken.ThrowIfCancellationRequested();
-      HttpResponseMessage _httpResponse = await ((HttpMessageInvoker) this.HttpClient).SendAsync(_httpRequest, cancellationToken).ConfigureAwait(false);
+      HttpResponseMessage _httpResponse = await this.HttpClient.SendAsync(_httpRequest, cancellationToken).ConfigureAwait(false);
       if (shouldTrace)
         ServiceClientTracing.ReceiveResponse(invocationId, _httpResponse);
       HttpStatusCode statusCode = _httpResponse.StatusCode;
       cancellationToken.ThrowIfCancellationRequested();
-      string _responseContent = (string) null;
+      string _responseContent = null;
       if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Unauthorized && (statusCode != HttpStatusCode.NotFound && statusCode != (HttpStatusCode) 422) && statusCode != HttpStatusCode.InternalServerError)
       {
-        HttpOperationException _ex = new HttpOperationException(string.Format("Operation returned an invalid status code '{0}'", (object) statusCode));
+        HttpOperationException _ex = new HttpOperationException(string.Format("Operation returned an invalid status code '{0}'", statusCode));
         if (_httpResponse.Content != null)
           _responseContent = await _httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
         else
@@ -479,7 +479,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
         _ex.Request = new HttpRequestMessageWrapper(_httpRequest, _requestContent);
         _ex.Response = new HttpResponseMessageWrapper(_httpResponse, _responseContent);
         if (shouldTrace)
-          ServiceClientTracing.Error(invocationId, (Exception) _ex);
+          ServiceClientTracing.Error(invocationId, _ex);
         _httpRequest.Dispose();
         if (_httpResponse != null)
           _httpResponse.Dispose();
@@ -500,7 +500,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (statusCode == HttpStatusCode.NotFound)
@@ -515,7 +515,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (statusCode == (HttpStatusCode) 422)
@@ -530,7 +530,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (statusCode == HttpStatusCode.InternalServerError)
@@ -545,11 +545,11 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           _httpRequest.Dispose();
           if (_httpResponse != null)
             _httpResponse.Dispose();
-          throw new SerializationException("Unable to deserialize the response.", _responseContent, (Exception) ex);
+          throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
       if (shouldTrace)
-        ServiceClientTracing.Exit(invocationId, (object) _result);
+        ServiceClientTracing.Exit(invocationId, _result);
       return _result;
     }
   }
