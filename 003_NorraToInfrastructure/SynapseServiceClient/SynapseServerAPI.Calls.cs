@@ -480,7 +480,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
       HttpStatusCode statusCode = _httpResponse.StatusCode;
       cancellationToken.ThrowIfCancellationRequested();
       string _responseContent = null;
-      if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Unauthorized && statusCode != HttpStatusCode.NotFound && statusCode != HttpStatusCode.NotAcceptable && statusCode != (HttpStatusCode) 422 && statusCode != HttpStatusCode.InternalServerError)
+      if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Unauthorized && statusCode != HttpStatusCode.NotFound && statusCode != HttpStatusCode.NotAcceptable && statusCode != HttpStatusCode.UnprocessableEntity && statusCode != HttpStatusCode.InternalServerError)
       {
         HttpOperationException _ex = new HttpOperationException(string.Format("Operation returned an invalid status code '{0}'", statusCode));
         if (_httpResponse.Content != null)

@@ -195,7 +195,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
       HttpStatusCode statusCode = _httpResponse.StatusCode;
       cancellationToken.ThrowIfCancellationRequested();
       string _responseContent = null;
-      if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Unauthorized && (statusCode != HttpStatusCode.NotFound && statusCode != HttpStatusCode.NotAcceptable) && (statusCode != (HttpStatusCode) 422 && statusCode != HttpStatusCode.InternalServerError))
+      if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Unauthorized && (statusCode != HttpStatusCode.NotFound && statusCode != HttpStatusCode.NotAcceptable) && (statusCode != HttpStatusCode.UnprocessableEntity && statusCode != HttpStatusCode.InternalServerError))
       {
         HttpOperationException _ex = new HttpOperationException(string.Format("Operation returned an invalid status code '{0}'", statusCode));
         if (_httpResponse.Content != null)
@@ -259,7 +259,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
-      if (statusCode == (HttpStatusCode) 422)
+      if (statusCode == HttpStatusCode.UnprocessableEntity)
       {
         _responseContent = await _httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
         try
@@ -469,7 +469,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
       HttpStatusCode statusCode = _httpResponse.StatusCode;
       cancellationToken.ThrowIfCancellationRequested();
       string _responseContent = null;
-      if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Unauthorized && (statusCode != HttpStatusCode.NotFound && statusCode != (HttpStatusCode) 422) && statusCode != HttpStatusCode.InternalServerError)
+      if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Unauthorized && (statusCode != HttpStatusCode.NotFound && statusCode != HttpStatusCode.UnprocessableEntity) && statusCode != HttpStatusCode.InternalServerError)
       {
         HttpOperationException _ex = new HttpOperationException(string.Format("Operation returned an invalid status code '{0}'", statusCode));
         if (_httpResponse.Content != null)
@@ -518,7 +518,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
           throw new SerializationException("Unable to deserialize the response.", _responseContent, ex);
         }
       }
-      if (statusCode == (HttpStatusCode) 422)
+      if (statusCode == HttpStatusCode.UnprocessableEntity)
       {
         _responseContent = await _httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
         try
