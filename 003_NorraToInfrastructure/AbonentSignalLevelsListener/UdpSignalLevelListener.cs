@@ -46,7 +46,7 @@ namespace NorraTo.Application.Infrastructure.AbonentSignalLevelsListener
             _cts = new CancellationTokenSource();
             var localEP = GetLocalEndPoint();
             _listener = new UdpClient(localEP);
-            var task = Task.Run(() => ProcessUdpMessages(_cts.Token), _cts.Token);
+            Task.Run(() => ProcessUdpMessages(_cts.Token), _cts.Token);
             return localEP;
         }
 

@@ -48,8 +48,7 @@ namespace NorraTo.Infrastructure.Logs
                 task_list.Add(_logReader.ReadAsync(_logShareParams.Server2OperationLogPath, filter));
             }
 
-            Task[] tasks = task_list.ToArray();
-            Task.WaitAll(tasks);
+            Task.WaitAll(task_list.ToArray());
             foreach (var t in task_list)
             {
                 op_log.AddRange(t.Result);

@@ -103,8 +103,7 @@ namespace NorraTo.Infrastructure.Logs
                     task_list.Add(ReadLogFileAsync(file));
                     if (task_list.Count >= FileReadCountAsync)
                     {
-                        Task[] tasks = task_list.ToArray();
-                        Task.WaitAll(tasks);
+                        Task.WaitAll(task_list.ToArray());
                         foreach (var t in task_list)
                         {
                             items.AddRange(t.Result);
@@ -112,8 +111,7 @@ namespace NorraTo.Infrastructure.Logs
                         task_list.Clear();
                     }
                 }
-                Task[] task_a = task_list.ToArray();
-                Task.WaitAll(task_a);
+                Task.WaitAll(task_list.ToArray());
                 foreach (var t in task_list)
                 {
                     items.AddRange(t.Result);

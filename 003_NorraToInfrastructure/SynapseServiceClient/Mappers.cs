@@ -350,8 +350,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
 
         public static NotifyDeviceCreated ToApplication(this Models.DeviceCreateNotify deviceCreateNotify)
         {
-            var temp_groups = new List<Group>();
-            return new NotifyDeviceCreated(deviceCreateNotify.Info?.ToDomain(temp_groups));
+            return new NotifyDeviceCreated(deviceCreateNotify.Info?.ToDomain(new List<Group>()));
         }
 
         public static NotifyDeviceChanged ToApplication(this Models.DeviceChangeNotify deviceChangeNotify)
