@@ -1,18 +1,23 @@
 using FluentValidation;
-using MediatR;
 using NorraTo.Application.Store;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using MediatR;
+using Microsoft.Extensions.Logging;
+using NorraTo.Application.Services.SynapseService;
+using Newtonsoft.Json;
+using System.Threading;
+using NorraTo.Application.Exceptions;
+using NorraTo.Domain.Models;
 
 namespace NorraTo.Application.UseCases.Abonents.Commands
 {
-    /// <summary>
-    /// Валидатор для <see cref="SetLoopForAbonentCommand" />
-    /// </summary>
-    public class SetLoopForAbonentCommandValidator : AbstractValidator<SetLoopForAbonentCommand>
+    public class SetLoopBackForAbonentCommandValidator : AbstractValidator<SetLoopBackForAbonentCommand>
     {
         private readonly DomainStore _domainStore;
 
-        public SetLoopForAbonentCommandValidator(DomainStore domainStore)
+        public SetLoopBackForAbonentCommandValidator(DomainStore domainStore)
         {
             _domainStore = domainStore;
 
@@ -27,23 +32,109 @@ namespace NorraTo.Application.UseCases.Abonents.Commands
                 .DependentRules(() =>
                 {
                     RuleFor(x => x)
-                        .Must(x => _domainStore.Abonents.Any(o => o.Id == x.AbonentId && !o.HasLoop))
+                        .Must(x => _domainStore.Abonents.Any(o => o.Id == x.AbonentId && !o.HasLoopBack))
                         .When(x => x.Enable)
                         .OverridePropertyName(x => x.Enable)
-                        .WithMessage("У абонента уже включен режим петли");
+                        .WithMessage("У абонента уже включен режим обратной петли");
 
                     RuleFor(x => x)
-                        .Must(x => _domainStore.Abonents.Any(o => o.Id == x.AbonentId && o.HasLoop))
+                        .Must(x => _domainStore.Abonents.Any(o => o.Id == x.AbonentId && o.HasLoopBack))
                         .When(x => !x.Enable)
                         .OverridePropertyName(x => x.Enable)
-                        .WithMessage("У абонента не включен режим петли");
+                        .WithMessage("У абонента не включен режим обратной петли");
 
                     RuleFor(x => x)
-                        .Must(x => _domainStore.Abonents.All(o => o.Id != x.AbonentId || !o.HasLoopBack))
+                        .Must(x => _domainStore.Abonents.All(o => o.Id != x.AbonentId || !o.HasTone))
                         .When(x => x.Enable)
                         .OverridePropertyName(x => x.Enable)
-                        .WithMessage("У абонента включен режим обратной петли");
+                        .WithMessage("У абонента включен режим режим тона");
+
+                    RuleFor(x => x)
+                        .Must(x => _domainStore.Abonents.All(o => o.Id != x.AbonentId || !o.HasTone2))
+                        .When(x => x.Enable)
+                        .OverridePropertyName(x => x.Enable)
+                        .WithMessage("У абонента включен режим режим тона2");
+
+                    RuleFor(x => x)
+                        .Must(x => _domainStore.Abonents.All(o => o.Id != x.AbonentId || !o.HasLoop))
+                        .When(x => x.Enable)
+                        .OverridePropertyName(x => x.Enable)
+                        .WithMessage("У абонента включен режим режим прямой петли");
+
+                    RuleFor(x => x)
+                        .Must(x => _domainStore.Abonents.All(o => o.Id != x.AbonentId || o.OperatorMode == OperatorToAbonentMode.None))
+                        .When(x => x.Enable)
+                        .OverridePropertyName(x => x.Enable)
+                        .WithMessage("У абонента включен режим связи с оператором");
                 });
+        }
+    }
+
+    public class SetLoopForAbonentCommand : IRequest
+    {
+        public string AbonentId { get; set; }
+
+        public bool Enable { get; set; }
+
+        public override string ToString()
+        {
+            var serializedThis = JsonConvert.SerializeObject(this);
+            return $"{nameof(SetLoopForAbonentCommand)}: {serializedThis}";
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is SetLoopForAbonentCommand command &&
+                   AbonentId == command.AbonentId && Enable == command.Enable;
+        }
+
+        public override int GetHashCode()
+        {
+            var hashCode = 906094387;
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(AbonentId);
+            hashCode = hashCode * -1521134295 + Enable.GetHashCode();
+            return hashCode;
+        }
+    }
+
+    public class SetLoopForAbonentCommandHandler : IRequestHandler<SetLoopForAbonentCommand>
+    {
+        private readonly ILogger<SetLoopForAbonentCommandHandler> _logger;
+        private readonly ISynapseService _synapseService;
+        private readonly DomainStore _domainStore;
+
+        public SetLoopForAbonentCommandHandler(ILogger<SetLoopForAbonentCommandHandler> logger, ISynapseService synapseService, DomainStore domainStore)
+        {
+            _logger = logger;
+            _synapseService = synapseService;
+            _domainStore = domainStore;
+        }
+
+        public async Task<Unit> Handle(SetLoopForAbonentCommand request, CancellationToken cancellationToken)
+        {
+            try
+            {
+                var abonent = _domainStore.Abonents.GetById(request.AbonentId).Clone();
+
+                if (request.Enable)
+                {
+                    abonent.AddTestMode(AbonentTestMode.Loop);
+                }
+                else
+                {
+                    abonent.RemoveTestMode(AbonentTestMode.Loop);
+                }
+
+                await _synapseService.UpdateAbonent(abonent);
+
+                return Unit.Value;
+            }
+            catch (System.Exception e)
+            {
+                var msg = request.Enable ? $"Не удалось включить режим петли для абонента {request.AbonentId}" : 
+                    $"Не удалось отключить режим петли для абонента {request.AbonentId}";
+                throw new BusinessLogicException(msg, e);
+            }
         }
     }
 }
