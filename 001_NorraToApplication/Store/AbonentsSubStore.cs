@@ -24,9 +24,9 @@ namespace NorraTo.Application.Store
 
         private IEnumerable<Abonent> Abonents(bool onlyFromEnabledDevices)
         {
-            var _devices = onlyFromEnabledDevices ? (IReadOnlyCollection<Device>)_store.Devices : _store.Devices.GetFullList();
+            var devices = onlyFromEnabledDevices ? (IReadOnlyCollection<Device>)_store.Devices : _store.Devices.GetFullList();
                                                                
-            return _devices.SelectMany(dev => dev.Abonents, (dev,abn) => abn);
+            return devices.SelectMany(dev => dev.Abonents, (dev,abn) => abn);
         }
 
         #region IReadOnlyCollection
@@ -52,14 +52,14 @@ namespace NorraTo.Application.Store
                 throw new Exception("Не задан идентификатор абонента");
             }
 
-            var _abonent = Abonents(false).SingleOrDefault(x => x.Id == id);
+            var abonent = Abonents(false).SingleOrDefault(x => x.Id == id);
 
-            if (_abonent == null)
+            if (abonent == null)
             {
                 throw new Exception("Не найден абонент с идентификатором " + id);
             }
 
-            return _abonent;
+            return abonent;
         }
     }
 }

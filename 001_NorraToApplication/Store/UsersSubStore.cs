@@ -52,12 +52,12 @@ namespace NorraTo.Application.Store
                 throw new Exception("Не задан идентификатор пользователя");
             }
 
-            if (!_users.TryGetValue(id, out User alias))
+            if (!_users.TryGetValue(id, out User user))
             {
                 throw new Exception("Не найден пользователь с идентификатором " + id);
             }
 
-            return alias;
+            return user;
         }
 
         internal void Add(User user)

@@ -14,7 +14,7 @@ namespace NorraTo.Application.Services.SynapseService
 		Task ResetDevice( string id );
 		Task UpdateDevice( Device device );
 		Task<string> CreateGroup( string name, int? color );
-		Task UpdateGroup( Group gorup );
+		Task UpdateGroup( Group group );
 		
 		Task DeleteGroup( string id );
 		

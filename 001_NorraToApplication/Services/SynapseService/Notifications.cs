@@ -115,7 +115,7 @@ namespace NorraTo.Application.Services.SynapseService
         private Group _group;
         private Abonent _abonent;
 
-        public NotifyAbonentChanged(string id, string deviceId, string groupId, string title, string alias, AbonentMode? mode, int port, int orderNumber, string comment, bool showGroup, bool showAlias, bool available, AbonentTestMode testMode, double? inGain, double? outGain, bool isLoggingEnabled, IEnumerable<SynIntercomAbonent> sysIntercomAbonents)
+        public NotifyAbonentChanged(string id, string deviceId, string groupId, string title, string alias, AbonentMode? mode, int port, int orderNumber, string comment, bool showGroup, bool showAlias, bool available, AbonentTestMode testMode, double? inGain, double? outGain, bool isLoggingEnabled, IEnumerable<SynIntercomAbonent> synIntercomAbonents)
         {
             this.Id = id;
             this.DeviceId = deviceId;
@@ -133,7 +133,7 @@ namespace NorraTo.Application.Services.SynapseService
             this.InGain = inGain;
             this.OutGain = outGain;
             this.IsLoggingEnabled = isLoggingEnabled;
-            this.SynIntercomAbonents = new List<SynIntercomAbonent>(sysIntercomAbonents);
+            this.SynIntercomAbonents = new List<SynIntercomAbonent>(synIntercomAbonents);
         }
 
         public string Id { get; private set; }

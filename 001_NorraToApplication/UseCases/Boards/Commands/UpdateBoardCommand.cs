@@ -96,9 +96,9 @@ namespace NorraTo.Application.UseCases.Boards.Commands
 
         private bool AreButtonsEqualTo(List<AbonentPlaceHolder> buttons)
         {
-            var ab1 = (SwitchBoardAbonentPlaceHolders ?? new List<AbonentPlaceHolder>()).Select(p => p.Abonent);
-            var ab2 = (buttons ?? new List<AbonentPlaceHolder>()).Select(p => p.Abonent);
-            return ab1.SequenceEqual(ab2);
+            var abonentsOnPlaceholders = (SwitchBoardAbonentPlaceHolders ?? new List<AbonentPlaceHolder>()).Select(p => p.Abonent);
+            var buttonAbonents = (buttons ?? new List<AbonentPlaceHolder>()).Select(p => p.Abonent);
+            return abonentsOnPlaceholders.SequenceEqual(buttonAbonents);
         }
     }
 }

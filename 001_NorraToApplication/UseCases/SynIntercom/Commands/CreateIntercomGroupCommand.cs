@@ -27,17 +27,17 @@ namespace NorraTo.Application.UseCases.SynIntercom.Commands
 
         public override bool Equals(object obj)
         {
-            if (!(obj is CreateIntercomGroupCommand key))
+            if (!(obj is CreateIntercomGroupCommand command))
                 return false;
             else
             {
-                if (this.Name != key.Name)
+                if (this.Name != command.Name)
                     return false;
-                if (this.Description != key.Description)
+                if (this.Description != command.Description)
                     return false;
-                if (this.Abonents.Count != key.Abonents.Count)
+                if (this.Abonents.Count != command.Abonents.Count)
                     return false;
-                if (!this.Abonents.TrueForAll(abonent => key.Abonents.Exists(abonent2 => abonent == abonent2)))
+                if (!this.Abonents.TrueForAll(abonent => command.Abonents.Exists(abonent2 => abonent == abonent2)))
                     return false;
                 return true;
             }
