@@ -24,7 +24,7 @@ namespace NorraTo.Application.Store
 
         private IEnumerable<Abonent> Abonents(bool onlyFromEnabledDevices)
         {
-            var devices = onlyFromEnabledDevices ? (IReadOnlyCollection<Device>)_store.Devices : _store.Devices.GetFullList();
+            var devices = onlyFromEnabledDevices ? _store.Devices : _store.Devices.GetFullList();
                                                                
             return devices.SelectMany(dev => dev.Abonents, (dev,abn) => abn);
         }
