@@ -33,7 +33,7 @@ namespace NorraTo.Application.Services.AbonentSignalMonitoring
 			{
 				//Если сигнал был
 				//Рассчитываем его уменьшение на коэффициент затухания
-				value = Math.Max( received ?? -100, current.Value - fade );
+				value = Math.Max( received ?? MIN_SIGNAL_LEVEL, current.Value - fade );
 			}
 
 			//Результирующее значение для вывода
