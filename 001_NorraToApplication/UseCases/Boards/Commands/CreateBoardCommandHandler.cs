@@ -39,8 +39,7 @@ namespace NorraTo.Application.UseCases.Boards.Commands
                     request.CanControlBoardEdit);
 
 
-                var resultOfCreate = await _synapseService.CreateBoard(targetBoard);
-                return resultOfCreate;
+                return await _synapseService.CreateBoard(targetBoard);
             }
             catch (Exception e)
             {

@@ -57,8 +57,7 @@ namespace NorraTo.Application.UseCases.Groups.Commands
         {
             try
             {
-                var createGroup = await _synapseService.CreateGroup(request.Name, request.Color);
-                return createGroup;
+                return await _synapseService.CreateGroup(request.Name, request.Color);
             }
             catch (System.Exception ex)
             {
