@@ -16,7 +16,7 @@ namespace NorraTo.Application.Store
         public OperatorBoardsSubStore Boards { get; private set; } = new OperatorBoardsSubStore();
         public UsersSubStore Users { get; private set; } = new UsersSubStore();
         public LicenseSubStore License { get; private set; } = new LicenseSubStore();
-        public int? СontrollerToneFrequency { get; private set; }
+        public int? ControllerToneFrequency { get; private set; }
         public ActiveUserParams ActiveUserParams { get; private set; }
 
         public EventHandlerWithAccumulation<DomainStore, EventArgs> Changed { get; private set; }
@@ -43,9 +43,9 @@ namespace NorraTo.Application.Store
         }
         public void ChangeToneFrequency(int? frequency)
         {
-            if (frequency == this.СontrollerToneFrequency)
+            if (frequency == this.ControllerToneFrequency)
                 return;
-            this.СontrollerToneFrequency = frequency;
+            this.ControllerToneFrequency = frequency;
             Changed.Raise(EventArgs.Empty);
         }
         public void ChangeActiveUserParams(ActiveUserParams active_params)

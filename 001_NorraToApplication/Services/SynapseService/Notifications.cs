@@ -104,7 +104,7 @@ namespace NorraTo.Application.Services.SynapseService
         public List<IntercomAbonent> IntercomAbonents { get; set; }
         public ServerConfig ServerConfig { get; set; }
         public UserSettings UserSettings { get; set; }
-        public int? СontrollerToneFrequency { get; set; }
+        public int? ControllerToneFrequency { get; set; }
         public List<SynIntercomGroup> IntercomGroups { get; set; }
         public ActiveUserParams ActiveUserParams { get; set; }
     }

@@ -84,7 +84,7 @@ namespace NorraTo.Application.UseCases.Authorization.Commands
 
                 _domainStore.ServerConfig.Update(initialStateResult.ServerConfig);
                 _domainStore.UserSettings.Update(initialStateResult.UserSettings);
-                _domainStore.ChangeToneFrequency(initialStateResult.СontrollerToneFrequency);
+                _domainStore.ChangeToneFrequency(initialStateResult.ControllerToneFrequency);
                 _domainStore.ChangeActiveUserParams(initialStateResult.ActiveUserParams);
 
                 var configuredOperatorBoardId = _localPersistentSettings.GetConfiguredOperatorBoardId();

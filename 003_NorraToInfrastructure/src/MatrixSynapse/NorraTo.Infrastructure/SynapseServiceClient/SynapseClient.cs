@@ -102,7 +102,7 @@ namespace NorraTo.Infrastructure.SynapseServiceClient
             result.Users = users.Select(x => Mappers.ToDomain(x)).ToList();
             result.Boards = new System.Collections.Generic.List<NorraTo.Domain.Models.OperatorBoard>();
             result.UserSettings = Mappers.ToDomain(userSettings);
-            result.СontrollerToneFrequency = mixerConfig?.Sine2Freq;
+            result.ControllerToneFrequency = mixerConfig?.Sine2Freq;
             result.ActiveUserParams = new NorraTo.Domain.Models.ActiveUserParams(_sessionId);
             foreach (var layoutInfo in layoutsInfo)
             {
