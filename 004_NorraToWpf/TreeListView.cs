@@ -45,7 +45,7 @@ namespace NorraTo.Wpf
 
         public object SelectedItemExt
         {
-            get { return (object)GetValue(SelectedItem_Property); }
+            get { return GetValue(SelectedItem_Property); }
             set { SetValue(SelectedItem_Property, value); }
         }
 

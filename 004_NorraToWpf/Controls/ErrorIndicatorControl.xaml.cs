@@ -169,8 +169,6 @@ namespace NorraTo.Wpf.Controls
         {
             this._store.Devices.Changed.Event -= DevicesListChanged_Event;
 
-            var devs = this._store.Devices.GetFullList();
-
             // Unsubscribe from devices
             foreach (var d in this._deviceErrors)
             {

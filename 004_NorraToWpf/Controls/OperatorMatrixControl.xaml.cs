@@ -36,7 +36,7 @@ namespace NorraTo.Wpf.Controls
         private void RecreateGroupList()
         {
             Graph.VirtualChildren = new ObservableCollection<IVirtualChild>(
-                ViewModel.Groups.Select(group => (IVirtualChild)new OperatorGroupShape(group, Graph)));
+                ViewModel.Groups.Select(group => new OperatorGroupShape(group, Graph)));
             Graph.InvalidateScrollInfo();
             SetMatrixMargin();
         }

@@ -119,9 +119,7 @@ namespace NorraTo.Wpf.ViewModels
                 return 0;
             }
 
-            var result = grid.ColumnDefinitions[2].ActualWidth - GetVerticalScrollActualWidth();
-
-            return result;
+            return grid.ColumnDefinitions[2].ActualWidth - GetVerticalScrollActualWidth();
         }
 
         public static double GetMarginLeftFakeScroll()
@@ -189,8 +187,7 @@ namespace NorraTo.Wpf.ViewModels
                 return 0;
             }
 
-            var result = grid.RowDefinitions[2].ActualHeight - MarginBottomVerticalHeaderPanel();
-            return result;
+            return grid.RowDefinitions[2].ActualHeight - MarginBottomVerticalHeaderPanel();
         }
         public static int _heightConnectedGroup = 20;
         public static int HeightConnectedGroup => _heightConnectedGroup;
