@@ -130,9 +130,9 @@ namespace NorraTo.Wpf.Controls
                 {
                     if (child.Visual != null)
                     {
-                        if (child.Visual is Canvas elemnt)
+                        if (child.Visual is Canvas canvas)
                         {
-                            elemnt.MouseDown -= child.Canvas_MouseDown;
+                            canvas.MouseDown -= child.Canvas_MouseDown;
                         }
                     }
                 }

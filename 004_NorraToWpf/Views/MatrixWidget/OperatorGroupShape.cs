@@ -41,14 +41,14 @@ namespace NorraTo.Wpf.Views.MatrixWidget
         {
             if (_visual == null)
             {
-                Canvas testCanvas = new Canvas();
-                testCanvas.Background = Brushes.Transparent;
+                Canvas canvas = new Canvas();
+                canvas.Background = Brushes.Transparent;
                 OperatorGroupControl operatorGroup = new OperatorGroupControl();
                 operatorGroup.DataContext = VM;
-                operatorGroup.Width = testCanvas.Width = _bounds.Width;
-                operatorGroup.Height = testCanvas.Height = _bounds.Height;
-                testCanvas.Children.Add(operatorGroup);
-                _visual = testCanvas;
+                operatorGroup.Width = canvas.Width = _bounds.Width;
+                operatorGroup.Height = canvas.Height = _bounds.Height;
+                canvas.Children.Add(operatorGroup);
+                _visual = canvas;
             }
             return _visual;
         }
