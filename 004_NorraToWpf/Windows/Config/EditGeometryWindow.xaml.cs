@@ -58,9 +58,9 @@ namespace NorraTo.Wpf
             this.DataContext = GeometryVM;
 
             if (geometryVM is GeometryMatrixVM)
-                Title = this.Title = " " + SystemSettings.AppName + " - Параметры коммутационного поля";
+                Title = " " + SystemSettings.AppName + " - Параметры коммутационного поля";
             else
-                Title = this.Title = " " + SystemSettings.AppName + " - Параметры контрольного поля";
+                Title = " " + SystemSettings.AppName + " - Параметры контрольного поля";
 
             ((OperatorWindow)this.Owner).ShowBlackout();
         }

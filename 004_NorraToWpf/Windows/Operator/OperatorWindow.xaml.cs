@@ -38,7 +38,7 @@ namespace NorraTo.Wpf
             var hwnd = new WindowInteropHelper((Window)sender).Handle;
             var value = GetWindowLong(hwnd, GWL_STYLE);
 
-            SetWindowLong(hwnd, GWL_STYLE, (int)(value & ~WS_MAXIMIZEBOX));
+            SetWindowLong(hwnd, GWL_STYLE, value & ~WS_MAXIMIZEBOX);
         }
 
         #endregion
@@ -77,17 +77,17 @@ namespace NorraTo.Wpf
 
             Closing += new System.ComponentModel.CancelEventHandler(OperatorWindow_Closing);
 
-            var hwnd = new WindowInteropHelper((Window)this).Handle;
+            var hwnd = new WindowInteropHelper(this).Handle;
             var value = GetWindowLong(hwnd, GWL_STYLE);
             if (isMaximize)
             {
-                SetWindowLong(hwnd, GWL_STYLE, (int)(value & ~WS_MAXIMIZEBOX));
+                SetWindowLong(hwnd, GWL_STYLE, value & ~WS_MAXIMIZEBOX);
                 ResizeMode = ResizeMode.CanMinimize;
             }
             else
             {
                 this.ResizeMode = ResizeMode.CanResize;
-                SetWindowLong(hwnd, GWL_STYLE, (int)(value | WS_MAXIMIZEBOX));
+                SetWindowLong(hwnd, GWL_STYLE, value | WS_MAXIMIZEBOX);
             }
            
         }
