@@ -97,18 +97,18 @@ namespace NorraTo.Wpf
             if (radio == null)
                 return;
 
-            var absonent_view = radio.DataContext as AbonentView;
-            if (absonent_view == null)
+            var abonentView = radio.DataContext as AbonentView;
+            if (abonentView == null)
                 return;
 
-            var old_master_absonent = _vm.AbonentItems.FirstOrDefault(x => x.Abonent.Id != absonent_view.Abonent.Id && x.MasterSelected);
-            if (old_master_absonent == null)
+            var oldMasterAbonent = _vm.AbonentItems.FirstOrDefault(x => x.Abonent.Id != abonentView.Abonent.Id && x.MasterSelected);
+            if (oldMasterAbonent == null)
                 return;
 
-            old_master_absonent.MasterSelected = false;
+            oldMasterAbonent.MasterSelected = false;
 
-            var i = _vm.AbonentItems.IndexOf(old_master_absonent);
-            _vm.AbonentItems[i] = new AbonentView(old_master_absonent);
+            var i = _vm.AbonentItems.IndexOf(oldMasterAbonent);
+            _vm.AbonentItems[i] = new AbonentView(oldMasterAbonent);
         }
     }
 }

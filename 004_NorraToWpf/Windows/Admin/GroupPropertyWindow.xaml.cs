@@ -101,11 +101,11 @@ namespace NorraTo.Wpf
                 NameText.SelectAll();
             }
 
-            var lol = ControlFinder.FindVisualChild<ToggleButton>(ColorPicker, "PART_ColorPickerToggleButton");
+            var toggleButton = ControlFinder.FindVisualChild<ToggleButton>(ColorPicker, "PART_ColorPickerToggleButton");
 
-            var chrom = ControlFinder.FindVisualChild<ToggleButton>(lol, "ToggleButtonChrome");
+            var chrome = ControlFinder.FindVisualChild<ToggleButton>(toggleButton, "ToggleButtonChrome");
 
-            chrom.Focusable = false;
+            chrome.Focusable = false;
         }
 
 
@@ -116,15 +116,15 @@ namespace NorraTo.Wpf
 
         private void ColorPicker_KeyDown(object sender, KeyEventArgs e)
         {
-            var _sender = sender as ColorPicker;
+            var colorPicker = sender as ColorPicker;
             switch(e.Key)
             {
                 case Key.Return:
                 case Key.Escape:
                 {
-                    _sender.IsOpen = false;
-                    var smth = ControlFinder.FindVisualChild<ToggleButton>(_sender, "PART_ColorPickerToggleButton");
-                    smth.Focus();
+                    colorPicker.IsOpen = false;
+                    var toggleButton = ControlFinder.FindVisualChild<ToggleButton>(colorPicker, "PART_ColorPickerToggleButton");
+                    toggleButton.Focus();
                     e.Handled = true;
                     break;
                 }

@@ -122,25 +122,25 @@ namespace NorraTo.Wpf
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            if (sender is Button _sender)
+            if (sender is Button button)
             {
-                FrameworkElement _parentSender = (FrameworkElement)_sender.Parent;
+                FrameworkElement parent = (FrameworkElement)button.Parent;
 
-                while (_parentSender != null
-                       && _parentSender.Focusable == false)
+                while (parent != null
+                       && parent.Focusable == false)
                 {
-                    _parentSender = (FrameworkElement)_parentSender.Parent;
+                    parent = (FrameworkElement)parent.Parent;
                 }
                 
-                _parentSender.Focus();
+                parent.Focus();
             }
 		}
 
         private void OnDeviceGridSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (sender is DataGrid _sender)
+            if (sender is DataGrid grid)
             {
-                _vm.DeviceSelectedItems = _sender.SelectedItems.Cast<DeviceVM>().ToList();
+                _vm.DeviceSelectedItems = grid.SelectedItems.Cast<DeviceVM>().ToList();
             }
         }
 
