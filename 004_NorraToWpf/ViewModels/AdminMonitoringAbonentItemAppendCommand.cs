@@ -18,8 +18,7 @@ namespace NorraTo.Wpf.ViewModels
             group.SetGroup(domainObject?.Group);
             if (item.GetType() != typeof(AdminAbonentMonitoringItemVM))
             {
-                var itemVM = group.ChangeItemToAbonentItem(item);
-                item = itemVM;
+                item = group.ChangeItemToAbonentItem(item);
             }
             group.AppendAbonentToItem((AdminAbonentMonitoringItemVM)item, domainObject);
         }

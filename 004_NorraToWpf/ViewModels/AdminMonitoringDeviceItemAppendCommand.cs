@@ -15,8 +15,7 @@ namespace NorraTo.Wpf.ViewModels
         {
             if (item.GetType() != typeof(AdminDeviceMonitoringItemVM))
             {
-                AdminDeviceMonitoringItemVM deviceItem = group.ChangeItemToDeviceItem(item);
-                item = deviceItem;
+                item = group.ChangeItemToDeviceItem(item);
             }
 
             group.AppendDeviceToItem(item as AdminDeviceMonitoringItemVM, domainObject);

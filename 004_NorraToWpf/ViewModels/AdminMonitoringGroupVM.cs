@@ -95,9 +95,7 @@ namespace NorraTo.Wpf.ViewModels
 
         public static AdminMonitoringGroupVM CreateEmpty(MediatR.IMediator mediatr, ILogger logger)
         {
-            var groupVM = new AdminMonitoringGroupVM(new List<MonitoringItemBaseVM> { new AdminAbonentMonitoringItemVM(mediatr, logger) }, logger, mediatr);
-
-            return groupVM;
+            return new AdminMonitoringGroupVM(new List<MonitoringItemBaseVM> { new AdminAbonentMonitoringItemVM(mediatr, logger) }, logger, mediatr);
 
         }
 

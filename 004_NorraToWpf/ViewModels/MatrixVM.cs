@@ -427,8 +427,7 @@ namespace NorraTo.Wpf.ViewModels
             _vmFactory = vmFactory;
             _mediatr = mediatr;
 
-            var v = (int)Dimensions.GetMarginLeftFakeScroll();
-            MarginFakeScroll = $"{v},0,0,0";
+            MarginFakeScroll = $"{(int)Dimensions.GetMarginLeftFakeScroll()},0,0,0";
 
             _verticalHeader = _createHeaderList(HeaderTypeValue.Vertical);
             _setEventsForHeader(HeaderTypeValue.Vertical);
@@ -1142,7 +1141,6 @@ namespace NorraTo.Wpf.ViewModels
                 }
                 if (verticalScroll != null && gp != 0)
                 {
-                    var cd = _cursorMoveTime;
                     if (DateTime.Now.Subtract(_cursorMoveTime).TotalMilliseconds > 200)
                     {
                         _cursorMoveTime = DateTime.Now;

@@ -199,11 +199,7 @@ namespace NorraTo.Wpf.ViewModels
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error at SaveChanges command");
-                var messageBoxText = "Извините, непредвиденная ошибка! Повторите попытку позднее.";
-                var caption = SystemSettings.AppName;
-                var button = System.Windows.MessageBoxButton.OK;
-                var icon = System.Windows.MessageBoxImage.Hand;
-                System.Windows.MessageBox.Show(messageBoxText, caption, button, icon);
+                System.Windows.MessageBox.Show("Извините, непредвиденная ошибка! Повторите попытку позднее.", SystemSettings.AppName, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                 return false;
             }
             finally
