@@ -4,11 +4,10 @@ namespace NorraTo.Wpf.ViewModels
 {
     /// <summary>
     /// Состояние вызова абонента технического соединения для отображения.
-    /// Имя метода вызывающие используют именно такое: ConvertToCallerType возвращает состояние.
     /// </summary>
     public static class CallerStateConverter
     {
-        public static CallerState ConvertToCallerType(IntercomCallState state)
+        public static CallerState ConvertToCallerState(IntercomCallState state)
         {
             switch (state)
             {

@@ -69,8 +69,8 @@ namespace NorraTo.Wpf.ViewModels
         {
             Id = sender.Id;
             Name = sender.Name;
-            Type = CallerTypeConverter.ConvertToCallerState(sender.Type);
-            State = CallerStateConverter.ConvertToCallerType(sender.CallState);
+            Type = CallerTypeConverter.ConvertToCallerType(sender.Type);
+            State = CallerStateConverter.ConvertToCallerState(sender.CallState);
             OnChanged?.Invoke();
         }
         public bool IsCalling => State == CallerState.OutCall || State == CallerState.InCall;
@@ -81,8 +81,8 @@ namespace NorraTo.Wpf.ViewModels
             TechConnectionAbonent = model;
             Id = model.Id;
             Name = model.Name;
-            Type = CallerTypeConverter.ConvertToCallerState(TechConnectionAbonent.Type);
-            State = CallerStateConverter.ConvertToCallerType(TechConnectionAbonent.CallState);
+            Type = CallerTypeConverter.ConvertToCallerType(TechConnectionAbonent.Type);
+            State = CallerStateConverter.ConvertToCallerState(TechConnectionAbonent.CallState);
             TechConnectionAbonent.Changed.Event += _updateCaller;
         }
 
