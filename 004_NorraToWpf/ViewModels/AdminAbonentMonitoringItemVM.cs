@@ -173,7 +173,7 @@ namespace NorraTo.Wpf.ViewModels
 
                         await Mediatr.Send(new ChangeOperatorModeCommand { AbonentId = vm.DomainObject.Id, Mode = mode });
                     });
-                }, avaliable));
+                }, available));
             }
         }
         public DelegateCommand SetDialogCommand
@@ -189,7 +189,7 @@ namespace NorraTo.Wpf.ViewModels
 
                         await Mediatr.Send(new ChangeOperatorModeCommand { AbonentId = vm.DomainObject.Id, Mode = mode });
                     });
-                }, avaliable));
+                }, available));
             }
         }
 
@@ -218,7 +218,7 @@ namespace NorraTo.Wpf.ViewModels
 
                         await Mediatr.Send(command);
                     });
-                }, avaliable));
+                }, available));
             }
         }
 
@@ -233,7 +233,7 @@ namespace NorraTo.Wpf.ViewModels
                         var vm = (AdminAbonentMonitoringItemVM)obj;
                         await Mediatr.Send(new SetLoopForAbonentCommand { AbonentId = vm.DomainObject.Id, Enable = !vm.HasLoop });
                     });
-                }, avaliable));
+                }, available));
             }
         }
 
@@ -314,7 +314,7 @@ namespace NorraTo.Wpf.ViewModels
             UpdateDataProperties(sender);
         }
 
-        private void Event_Event(Signal sender, EventArgs args)
+        private void Signal_Event(Signal sender, EventArgs args)
         {
             SignalIn = sender.In;
             SignalOut = sender.Out;
@@ -336,10 +336,10 @@ namespace NorraTo.Wpf.ViewModels
 
             if (domainObject != null)
             {
-                domainObject.Signal.Event.Event += Event_Event;
+                domainObject.Signal.Event.Event += Signal_Event;
                 domainObject.Changed.Event += Changed_Event;
 
-                Event_Event(DomainObject.Signal, null);
+                Signal_Event(DomainObject.Signal, null);
             }
         }
 
@@ -352,11 +352,11 @@ namespace NorraTo.Wpf.ViewModels
         {
             if (DomainObject != null)
             {
-                DomainObject.Signal.Event.Event -= Event_Event;
+                DomainObject.Signal.Event.Event -= Signal_Event;
                 DomainObject.Changed.Event -= Changed_Event;
             }
         }
 
-        private Predicate<object> avaliable = (obj) => ((AdminAbonentMonitoringItemVM)obj)?.HasLoopBack == false;
+        private Predicate<object> available = (obj) => ((AdminAbonentMonitoringItemVM)obj)?.HasLoopBack == false;
     }
 }

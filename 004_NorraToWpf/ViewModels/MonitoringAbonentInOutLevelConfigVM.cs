@@ -156,15 +156,15 @@ namespace NorraTo.Wpf.ViewModels
         {
             if (Abonent != null)
             {
-                Abonent.Signal.Event.Event -= Event_Event;
+                Abonent.Signal.Event.Event -= Signal_Event;
                 Abonent.Changed.Event -= Changed_Event;
             }
             
-            abonent.Signal.Event.Event += Event_Event;
+            abonent.Signal.Event.Event += Signal_Event;
             abonent.Changed.Event += Changed_Event;
             
             Changed_Event(abonent, new EventArgs());
-            Event_Event(abonent.Signal, new EventArgs());
+            Signal_Event(abonent.Signal, new EventArgs());
             Abonent = abonent;
         }
 
@@ -174,7 +174,7 @@ namespace NorraTo.Wpf.ViewModels
             OutGain = sender.OutGain;
         }
         
-        private void Event_Event(Signal sender, EventArgs args)
+        private void Signal_Event(Signal sender, EventArgs args)
         {
             SignalIn = sender.In;
             SignalOut = sender.Out;
