@@ -160,10 +160,10 @@ namespace NorraTo.Wpf.ViewModels
             {
                 if (obj != null)
                 {
-                    EmergencyCallerVM cast = (EmergencyCallerVM)obj;
-                    if (CallerSelectedItem != cast)
+                    EmergencyCallerVM caller = (EmergencyCallerVM)obj;
+                    if (CallerSelectedItem != caller)
                     {
-                        CallerSelectedItem = cast;
+                        CallerSelectedItem = caller;
                     }
                 }
                 _setAvailableOperations();
@@ -294,16 +294,16 @@ namespace NorraTo.Wpf.ViewModels
                 caller.OnChanged -= _sort;
             }
             
-            ObservableCollection<EmergencyCallerVM> t = new ObservableCollection<EmergencyCallerVM>();
+            ObservableCollection<EmergencyCallerVM> newCallers = new ObservableCollection<EmergencyCallerVM>();
 
             foreach (IntercomAbonent item in _store.IntercomAbonents)
             {
-                EmergencyCallerVM cast = new EmergencyCallerVM(item);
-                cast.OnChanged += _sort;
-                t.Add(cast);
+                EmergencyCallerVM caller = new EmergencyCallerVM(item);
+                caller.OnChanged += _sort;
+                newCallers.Add(caller);
             }
 
-            Callers = t;
+            Callers = newCallers;
 
             _sort();
         }

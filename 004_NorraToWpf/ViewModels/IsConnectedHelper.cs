@@ -7,11 +7,11 @@ namespace NorraTo.Wpf.ViewModels
     {
         public static bool IsConnected(Device device1, Device device2)
         {
-            foreach (var a1 in device1.Abonents)
+            foreach (var abonent1 in device1.Abonents)
             {
-                foreach (var a2 in device2.Abonents)
+                foreach (var abonent2 in device2.Abonents)
                 {
-                    if (IsConnected(a1, a2))
+                    if (IsConnected(abonent1, abonent2))
                         return true;
                 }
             }
@@ -28,9 +28,9 @@ namespace NorraTo.Wpf.ViewModels
             if (otherAbonents == null || otherAbonents.Count == 0 || !abonent.HasConnection)
                 return false;
 
-            var r = abonent.Communication.Abonents.Intersect(otherAbonents).ToList();
+            var commonAbonents = abonent.Communication.Abonents.Intersect(otherAbonents).ToList();
 
-            return r != null && r.Count > 0;
+            return commonAbonents != null && commonAbonents.Count > 0;
         }
 
         public static bool IsConnected(Abonent abonent1, Abonent abonent2)

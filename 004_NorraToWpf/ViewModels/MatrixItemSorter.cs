@@ -127,10 +127,10 @@ namespace NorraTo.Wpf.ViewModels
                                      HeightGroupTitlePadding[1] +
                                      WidthEasyBorder * 2;
                 null_abonent.Items = new ObservableCollection<K>();
-                var abn = new K();
-                abn.BorderTextMargin = string.Join(",", MatrixItemBorderNameTextMargin);
-                abn.Replace(new Domain.Models.AbonentPlaceHolder());
-                null_abonent.Items.Add(abn);
+                var emptyItem = new K();
+                emptyItem.BorderTextMargin = string.Join(",", MatrixItemBorderNameTextMargin);
+                emptyItem.Replace(new Domain.Models.AbonentPlaceHolder());
+                null_abonent.Items.Add(emptyItem);
                 result.Add(null_abonent);
                 countItemRun++;
             }
@@ -154,17 +154,17 @@ namespace NorraTo.Wpf.ViewModels
                 matrixByGroups = GetGroupByCountItem<T, K>(matrixByGroups, geometryMatrix.CountItem);
             }
 
-            var windowOpr = System.Windows.Application.Current.Windows
+            var operatorWindow = System.Windows.Application.Current.Windows
                 .OfType<System.Windows.Window>()
                 .Where(w => w.GetType() == typeof(OperatorWindow))
                 .SingleOrDefault();
 
-            if (windowOpr == null)
+            if (operatorWindow == null)
             {
                 return matrixByGroups;
             }
 
-            var gridMatrix = windowOpr.FindVisualChildren<Grid>().FirstOrDefault();
+            var gridMatrix = operatorWindow.FindVisualChildren<Grid>().FirstOrDefault();
             if (gridMatrix == null)
             {
                 return matrixByGroups;

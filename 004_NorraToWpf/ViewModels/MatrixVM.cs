@@ -887,7 +887,7 @@ namespace NorraTo.Wpf.ViewModels
                                                                        !dragHeaderItem.IsAbonent && !i.IsAbonent && i.Device == dragHeaderItem.Device).First();
             var targetHorizontalHeaderItem = HorizontalHeader.Where(i => targetHeaderItem.IsAbonent && i.IsAbonent && i.Abonent == targetHeaderItem.Abonent ||
                                                                          !targetHeaderItem.IsAbonent && !i.IsAbonent && i.Device == targetHeaderItem.Device).First();
-            var dirAll = new Action<ObservableCollection<HeaderItem>, HeaderItem, HeaderItem>((headerItems, dragItem, targetItem) =>
+            var moveDraggedItems = new Action<ObservableCollection<HeaderItem>, HeaderItem, HeaderItem>((headerItems, dragItem, targetItem) =>
             {
                 List<HeaderItem> dragItems = new List<HeaderItem>();
                 List<int> indexInHeaderItems = new List<int>();
@@ -946,8 +946,8 @@ namespace NorraTo.Wpf.ViewModels
                     }
                 }
             });
-            dirAll(VerticalHeader, dragHeaderItem, targetHeaderItem);
-            dirAll(HorizontalHeader, dragHorizontalHeaderItem, targetHorizontalHeaderItem);
+            moveDraggedItems(VerticalHeader, dragHeaderItem, targetHeaderItem);
+            moveDraggedItems(HorizontalHeader, dragHorizontalHeaderItem, targetHorizontalHeaderItem);
             AdminMatrixContentUpdater.UpdateContentCache(this);
         }
 
@@ -1128,29 +1128,29 @@ namespace NorraTo.Wpf.ViewModels
                 double byOffset = verticalScroll == null ? 0 : verticalScroll.VerticalOffset;
                 double offsetView = this._verticalScroll.ViewportHeight;
                 int offsetMove = Dimensions.ItemSize + Dimensions.ItemDeviceSize;
-                double gp = 0;
+                double newOffset = 0;
                 if (position.Y + DragDrop.DragDrop.CursorOffsetY >= offsetView)
                 {
                     //прокрутка вниз
-                    gp = byOffset + offsetMove;
+                    newOffset = byOffset + offsetMove;
                 }
 
                 if (position.Y - DragDrop.DragDrop.CursorOffsetY < 0 && verticalScroll != null)
                 {    //прокрутка вверх
-                    gp = byOffset - offsetMove;
+                    newOffset = byOffset - offsetMove;
                 }
-                if (verticalScroll != null && gp != 0)
+                if (verticalScroll != null && newOffset != 0)
                 {
                     if (DateTime.Now.Subtract(_cursorMoveTime).TotalMilliseconds > 200)
                     {
                         _cursorMoveTime = DateTime.Now;
-                        if (gp < 0)
+                        if (newOffset < 0)
                         {
                             verticalScroll.ScrollToTop();
                         }
                         else
                         {
-                            verticalScroll.ScrollToVerticalOffset(gp);
+                            verticalScroll.ScrollToVerticalOffset(newOffset);
                         }
                     }
                 }
@@ -1535,7 +1535,7 @@ namespace NorraTo.Wpf.ViewModels
 
             DragDrop.DragDrop.OnPreviewMouseMoveDone -= DragDrop_OnPreviewMouseMoved;
 
-            var dir = new Action<ObservableCollection<HeaderItem>>((headers) =>
+            var unbindHeaderEvents = new Action<ObservableCollection<HeaderItem>>((headers) =>
             {
                 foreach (var header in headers)
                 {
@@ -1555,8 +1555,8 @@ namespace NorraTo.Wpf.ViewModels
                     header.OnDragged -= headerItem_Drag;
                 }
             });
-            dir(VerticalHeader);
-            dir(HorizontalHeader);
+            unbindHeaderEvents(VerticalHeader);
+            unbindHeaderEvents(HorizontalHeader);
 
             VerticalHeader.Clear();
             HorizontalHeader.Clear();

@@ -72,23 +72,23 @@ namespace NorraTo.Wpf.ViewModels
             int n = 1;
             var actualGroupsSumm = ActualGroups.Select(gr =>
             {
-                var myGroup = new
+                var groupRange = new
                 {
                     begin = n,
                     end = (n + gr.Items.Count) - 1,
                     gr,
                 };
                 n = n + gr.Items.Count;
-                return myGroup;
+                return groupRange;
             }).ToList();
 
             var removeGroups = actualGroupsSumm.Where(group => group.begin > newCount).ToList();
             TGroup splitgroup = null;
-            var splitgroup0 = actualGroupsSumm.FirstOrDefault(
+            var splitGroupRange = actualGroupsSumm.FirstOrDefault(
                 group => group.begin <= newCount && group.end > newCount);
-            if (splitgroup0 != null)
+            if (splitGroupRange != null)
             {
-                splitgroup = splitgroup0.gr;
+                splitgroup = splitGroupRange.gr;
             }
 
             removeGroups.ForEach(item => ActualGroups.Remove(item.gr));
@@ -96,7 +96,7 @@ namespace NorraTo.Wpf.ViewModels
 
             if (splitgroup != null)
             {
-                var delta = newCount - splitgroup0.begin;
+                var delta = newCount - splitGroupRange.begin;
                 var removeSubItems = splitgroup.Items.Skip(delta + 1).ToList();
                 removeSubItems.ForEach(item => splitgroup.Items.Remove(item));
                 removeItems.AddRange(removeSubItems);

@@ -33,21 +33,21 @@ namespace NorraTo.Wpf.ViewModels
             bool isResetTestModes = !showNotification;
             if (showNotification)
             {
-                var myList = new List<string>();
+                var testModes = new List<string>();
                 if (allHasTone)
                 {
-                    myList.Add("\"тон\"");
+                    testModes.Add("\"тон\"");
                 }
                 if (allHasLoop)
                 {
-                    myList.Add("\"петля\"");
+                    testModes.Add("\"петля\"");
                 }
                 if (allHasLoopBack)
                 {
-                    myList.Add("\"обратная петля\"");
+                    testModes.Add("\"обратная петля\"");
                 }
                 isResetTestModes = isTestModes && MessageBox.Show(
-                    $"В панели контроля имеются абоненты, для которых включены режимы {string.Join(", ", myList)}. Сбросить эти режимы?",
+                    $"В панели контроля имеются абоненты, для которых включены режимы {string.Join(", ", testModes)}. Сбросить эти режимы?",
                     SystemSettings.AppName, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
             }
 
@@ -82,28 +82,28 @@ namespace NorraTo.Wpf.ViewModels
                 {
                     await Mediatr.Send(new ChangeOperatorModeCommand { AbonentId = abonentId, Mode = OperatorToAbonentMode.None });
                 }
-                var myList = new List<string>();
+                var testModes = new List<string>();
                 if (abonent.HasTone)
                 {
-                    myList.Add("\"тон\"");
+                    testModes.Add("\"тон\"");
                 }
                 if (abonent.HasTone2)
                 {
-                    myList.Add("\"тон\"");
+                    testModes.Add("\"тон\"");
                 }
                 if (abonent.HasLoop)
                 {
-                    myList.Add("\"петля\"");
+                    testModes.Add("\"петля\"");
                 }
                 if (abonent.HasLoopBack)
                 {
-                    myList.Add("\"обратная петля\"");
+                    testModes.Add("\"обратная петля\"");
                 }
 
-                if (showNotification && myList.Count > 0 && MessageBox.Show(
-                    $"Вы хотите сбросить режим {string.Join(", ", myList)}?",
+                if (showNotification && testModes.Count > 0 && MessageBox.Show(
+                    $"Вы хотите сбросить режим {string.Join(", ", testModes)}?",
                     SystemSettings.AppName, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes
-                    || (!showNotification && myList.Count > 0))
+                    || (!showNotification && testModes.Count > 0))
                 {
                     await Mediatr.Send(new ChangeAbonentTestModesCommand { AbonentId = abonentId, RemoveModes = AbonentTestMode.All });
                 }

@@ -217,8 +217,8 @@ namespace NorraTo.Wpf.ViewModels
 
                 Groups = newGroups;
 
-                var geomerty = _vmFactory.CreateGeometryMatrixVM(sender.SwitchBoard.RowsCount, sender.SwitchBoard.ColumnsCount, sender.SwitchBoard.AbonentPlaceHolders.Count);
-                Sort(geomerty, false);
+                var geometry = _vmFactory.CreateGeometryMatrixVM(sender.SwitchBoard.RowsCount, sender.SwitchBoard.ColumnsCount, sender.SwitchBoard.AbonentPlaceHolders.Count);
+                Sort(geometry, false);
             }
         }
 

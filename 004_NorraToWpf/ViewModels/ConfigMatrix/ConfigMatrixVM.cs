@@ -48,13 +48,13 @@ namespace NorraTo.Wpf.ViewModels.ConfigMatrix
         {
             get
             {
-                ObservableCollection<ConfigMatrixItemVM> mathrixItems = new ObservableCollection<ConfigMatrixItemVM>();
+                ObservableCollection<ConfigMatrixItemVM> matrixItems = new ObservableCollection<ConfigMatrixItemVM>();
                 if (Groups != null)
                     foreach (var group in Groups)
                         if (group.Items != null)
                             foreach (var item in group.Items)
-                                mathrixItems.Add(item);
-                return mathrixItems;
+                                matrixItems.Add(item);
+                return matrixItems;
             }
         }
 
@@ -623,7 +623,7 @@ namespace NorraTo.Wpf.ViewModels.ConfigMatrix
             var matrixItemsFC = _matrixItemsControlList;
             if (matrixItemsFC != null)
             {
-                bool targetNotFinded = false;
+                bool targetFound = false;
                 if (_targetItem != null)
                 {
                     _targetItem.CanBeAccept = false;
@@ -652,12 +652,12 @@ namespace NorraTo.Wpf.ViewModels.ConfigMatrix
                                 && mousePosition.X < maxX
                                 && mousePosition.Y > controlPosition.Y
                                 && mousePosition.Y < maxY
-                                && !targetNotFinded)
+                                && !targetFound)
                             {
                                 _targetItem = Groups[groupTag].Items[tag];
                                 _targetItem.CanBeAccept = true;
 
-                                targetNotFinded = true;
+                                targetFound = true;
                             }
                             else
                                 Groups[groupTag].Items[tag].CanBeAccept = false;
