@@ -165,15 +165,15 @@ namespace NorraTo.Wpf.ViewModels.Operator
             this.EditAliasCommand = new DelegateCommand(_ =>
             {
                 SaveCommand = new DelegateCommand(alias => { ShowWaitingScreen("Сохранение нового псевдонима", ChangeAlias(alias)); });
-                var newAlias = new EditAbonentWindow("Псевдоним", Alias, this);
-                newAlias.ShowDialog();
+                var aliasWindow = new EditAbonentWindow("Псевдоним", Alias, this);
+                aliasWindow.ShowDialog();
             });
 
             this.EditCommentCommand = new DelegateCommand(_ =>
             {
                 SaveCommand = new DelegateCommand(comment => { ShowWaitingScreen("Сохранение нового комментария", ChangeComment(comment)); });
-                var newComment = new EditAbonentWindow("Кoмментарий", this.AbonentPlaceHolder.Abonent.Comment, this);
-                newComment.ShowDialog();
+                var commentWindow = new EditAbonentWindow("Кoмментарий", this.AbonentPlaceHolder.Abonent.Comment, this);
+                commentWindow.ShowDialog();
             });
 
             this.CancelCommand = new DelegateCommand(_ => { OnEditFinished?.Invoke(); });
